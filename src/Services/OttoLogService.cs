@@ -37,8 +37,13 @@ public class OttoLogService
     #region Methods
 
     public virtual async Task LogAsync(OttoAccount account, OttoLogType logType, OttoLogLevel logLevel, string message,
-        string details = null, int orderId = 0, int productId = 0, string sku = null)
+        string details = null, int orderId = 0, int productId = 0, string sku = null,
+        int orderRecordId = 0, string salesOrderId = null)
     {
+        //the order record's shop order and the OTTO sales order id stand in the order and SKU columns
+        orderId = orderId > 0 ? orderId : orderRecordId;
+        sku ??= salesOrderId;
+
         try
         {
             var settings = await _settingService.LoadSettingAsync<OttoMarketplaceSettings>();

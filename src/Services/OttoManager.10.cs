@@ -103,7 +103,7 @@ public partial class OttoManager
 
         // Admin actions outlast a concurrent run instead of running doubled;
         // a busy gate is reported, the rows stay pending.
-        if (!await d.WaitAsync(OttoDefaults.ManualRunWait))
+        if (!await _taskRunLock.WaitAsync(OttoDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -113,14 +113,14 @@ public partial class OttoManager
         {
             foreach (var (account, accountRows) in await GroupByAccountAsync(rows))
             {
-                await UploadRowsAsync(account, accountRows, result);
+                await ProcessAsync(account, accountRows, result);
                 await PollProcessesAsync(account, OttoDefaults.ProcessPollWait);
                 await SendDeliveryInformationAsync(account);
             }
         }
         finally
         {
-            d.Release();
+            _taskRunLock.Release();
         }
 
         return result;
@@ -210,7 +210,7 @@ public partial class OttoManager
         result.Skipped = rowIds.Count - rows.Count;
 
         // Removal outlasts a concurrent run instead of running doubled.
-        if (!await d.WaitAsync(OttoDefaults.ManualRunWait))
+        if (!await _taskRunLock.WaitAsync(OttoDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -234,7 +234,7 @@ public partial class OttoManager
         }
         finally
         {
-            d.Release();
+            _taskRunLock.Release();
         }
 
         return result;
@@ -270,8 +270,8 @@ public partial class OttoManager
     {
         var carrier = ParseMapping(account.CarrierMapping)
             .FirstOrDefault(line => (order.ShippingRateComputationMethodSystemName ?? string.Empty)
-                .Contains(line.Pattern, StringComparison.InvariantCultureIgnoreCase) ||
-                (order.ShippingMethod ?? string.Empty).Contains(line.Pattern, StringComparison.InvariantCultureIgnoreCase)).Carrier;
+                .Contains(line.Key, StringComparison.InvariantCultureIgnoreCase) ||
+                (order.ShippingMethod ?? string.Empty).Contains(line.Key, StringComparison.InvariantCultureIgnoreCase)).Value;
 
         if (string.IsNullOrWhiteSpace(carrier))
             carrier = string.IsNullOrWhiteSpace(account.DefaultCarrier) ? OttoDefaults.DefaultCarrier : account.DefaultCarrier;

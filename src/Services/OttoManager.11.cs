@@ -13,7 +13,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
 {
     public partial class OttoManager
     {
-        protected virtual async Task<(int sent, string error)> SendOrderShipmentsAsync(OttoAccount account, OttoOrder record)
+        protected virtual async Task<(int Sent, string Error)> SendOrderShipmentsAsync(OttoAccount account, OttoOrder record)
         {
             var order = await _orderService.GetOrderByIdAsync(record.OrderId);
             if (order == null || order.Deleted || order.OrderStatus == OrderStatus.Cancelled)

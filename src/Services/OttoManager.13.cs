@@ -116,4 +116,13 @@ public partial class OttoManager
 
         await _logService.LogAsync(account, isPrice ? OttoLogType.Price : OttoLogType.Product, affected > 0 ? OttoLogLevel.Warning : OttoLogLevel.Information, message, failedDetails);
     }
+
+    /// <summary>
+    /// Finds the failed result of an update task whose variation is the row's SKU
+    /// </summary>
+    /// <param name="results">Failed results of the update task</param>
+    /// <param name="row">OTTO product row</param>
+    /// <returns>The result, or <c>null</c> when the row's variation did not fail</returns>
+    private static Api.ProductProcessTaskResult FindProcessResult(IList<Api.ProductProcessTaskResult> results, OttoProduct row)
+        => results.FirstOrDefault(result => string.Equals(result.Variation, row.Sku, StringComparison.OrdinalIgnoreCase));
 }

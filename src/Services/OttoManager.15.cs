@@ -190,10 +190,10 @@ public partial class OttoManager
         result.Failed += failedProductIds.Count;
         result.Succeeded += processedProductIds.Count - failedProductIds.Count;
 
-        if (!string.IsNullOrEmpty(priceWarning) && (!OttoManager.LastWarningLogUtcByAccountId.TryGetValue(account.Id, out var lastLogged) || lastLogged < DateTime.UtcNow.AddDays(-1)))
+        if (!string.IsNullOrEmpty(priceWarning) && (!_dispatchThrottle.TryGetValue(account.Id, out var lastLogged) || lastLogged < DateTime.UtcNow.AddDays(-1)))
         {
             //log a repeated warning (e.g. missing currency) at most once a day per account
-            OttoManager.LastWarningLogUtcByAccountId[account.Id] = DateTime.UtcNow;
+            _dispatchThrottle[account.Id] = DateTime.UtcNow;
             await _logService.LogAsync(account, OttoLogType.PriceQuantity, OttoLogLevel.Warning, priceWarning);
         }
 

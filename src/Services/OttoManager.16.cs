@@ -83,7 +83,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                             continue;
                         }
 
-                        var categoryGroup = (await _catalogService.GetCategoryGroupAsync(account, category)).CategoryGroup;
+                        var categoryGroup = (await _catalogService.GetCategoryGroupAsync(account, category)).Group;
                         var variation = await _productBuilder.PrepareVariationAsync(new OttoVariationContext
                         {
                             Account = account,

@@ -218,7 +218,7 @@ public partial class OttoManager
     /// Inserts or updates the Otto order record matching the marketplace model.
     /// </summary>
     protected virtual async Task<OttoOrder> SaveOrderRecordAsync(OttoAccount account, OttoOrder record, PartnerOrder partnerOrder, OttoOrderImportStatus importStatus,
-        int orderId, OttoShipmentStatus shipmentStatus, string error)
+        int orderId = 0, OttoShipmentStatus shipmentStatus = OttoShipmentStatus.None, string note = null)
     {
         var now = DateTime.UtcNow;
         var isNew = record == null;
@@ -241,7 +241,7 @@ public partial class OttoManager
         record.LastCheckedUtc = now;
         record.ImportStatus = importStatus;
         record.ShipmentStatus = shipmentStatus;
-        record.LastError = CommonHelper.EnsureMaximumLength(error, 4000);
+        record.LastError = CommonHelper.EnsureMaximumLength(note, 4000);
         record.UpdatedOnUtc = now;
 
         if (isNew)

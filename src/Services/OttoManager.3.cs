@@ -26,7 +26,7 @@ public partial class OttoManager
         var lines = new List<(IList<PositionItem> Items, Product Product, ProductAttributeCombination Combination)>();
         foreach (var group in activeItems.GroupBy(item => item.Product?.Sku?.Trim() ?? string.Empty))
         {
-            var (foundProduct, combination) = await FindOrderItemProductAsync(account, group.First());
+            var (foundProduct, combination) = await ResolveProductAsync(group.First(), account);
             if (foundProduct is null)
                 return await SaveOrderRecordAsync(account, record, partnerOrder, OttoOrderImportStatus.NotImported, 0,
                     OttoShipmentStatus.Sent, $"The product with SKU {group.Key} NOT found.\tEAN: {group.First().Product?.Ean}.");

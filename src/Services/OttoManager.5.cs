@@ -243,7 +243,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             var result = new OttoRunResult();
 
             //only one import run may execute at a time
-            if (!await a.WaitAsync(
+            if (!await _orderRunLock.WaitAsync(
                     waitForRun ? OttoDefaults.ManualRunWait : TimeSpan.Zero))
             {
                 result.IsBusy = true;
@@ -281,7 +281,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             }
             finally
             {
-                a.Release();
+                _orderRunLock.Release();
             }
 
             return result;

@@ -105,8 +105,8 @@ public partial class OttoManager
             var order = await _orderService.GetOrderByIdAsync(record.OrderId);
             if (order is not null)
             {
-                await ClearAddressAsync(order.BillingAddressId);
-                await ClearAddressAsync(order.ShippingAddressId);
+                await FlushAddressPiiAsync(order.BillingAddressId);
+                await FlushAddressPiiAsync(order.ShippingAddressId);
             }
 
             record.PiiDeletedOnUtc = DateTime.UtcNow;
@@ -120,7 +120,7 @@ public partial class OttoManager
     public virtual async Task<OttoRunResult> SyncPriceQuantityAsync(int? accountId = null, bool waitForRun = false)
     {
         var result = new OttoRunResult();
-        if (!await b.WaitAsync(waitForRun ? OttoDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _manualRunLock.WaitAsync(waitForRun ? OttoDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
             return result;
@@ -142,7 +142,7 @@ public partial class OttoManager
             {
                 try
                 {
-                    await SyncAccountPriceQuantityAsync(account, null, Math.Max(1, settings.PriceQuantityPerRun), false, result);
+                    await UpdateAccountPriceQuantityAsync(account, null, Math.Max(1, settings.PriceQuantityPerRun), false, result);
                 }
                 catch (Exception exception)
                 {
@@ -153,7 +153,7 @@ public partial class OttoManager
         }
         finally
         {
-            b.Release();
+            _manualRunLock.Release();
         }
 
         return result;
@@ -176,7 +176,7 @@ public partial class OttoManager
             .Take(OttoDefaults.MaxRowsPerAdminRequest)
             .ToList();
         result.Skipped = rowIds.Count - rows.Count;
-        if (!await b.WaitAsync(OttoDefaults.ManualRunWait))
+        if (!await _manualRunLock.WaitAsync(OttoDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -194,12 +194,12 @@ public partial class OttoManager
                     continue;
                 }
 
-                await SyncAccountPriceQuantityAsync(account, accountRows, accountRows.Count, true, result);
+                await UpdateAccountPriceQuantityAsync(account, accountRows, accountRows.Count, true, result);
             }
         }
         finally
         {
-            b.Release();
+            _manualRunLock.Release();
         }
 
         return result;

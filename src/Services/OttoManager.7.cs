@@ -47,11 +47,11 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             {
                 var bySku = await _ottoProductService.GetOttoProductBySkuAsync(account.Id, sku);
                 if (bySku != null)
-                    return (null, $"Varianta s SKU '{sku}' je již evidována jako {Describe(bySku)}");
+                    return (null, $"Varianta s SKU '{sku}' je již evidována jako {GetProductKey(bySku)}");
 
                 var byEan = await _ottoProductService.GetOttoProductByEanAsync(account.Id, ean);
                 if (byEan != null)
-                    return (null, $"Varianta s EAN '{ean}' je již evidována jako {Describe(byEan)}");
+                    return (null, $"Varianta s EAN '{ean}' je již evidována jako {GetProductKey(byEan)}");
 
                 row = new OttoProduct
                 {
@@ -77,11 +77,11 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             {
                 var bySku = await _ottoProductService.GetOttoProductBySkuAsync(account.Id, sku);
                 if (bySku != null && bySku.Id != row.Id)
-                    return (null, $"Varianta s SKU '{sku}' je již evidována jako {Describe(bySku)}");
+                    return (null, $"Varianta s SKU '{sku}' je již evidována jako {GetProductKey(bySku)}");
 
                 var byEan = await _ottoProductService.GetOttoProductByEanAsync(account.Id, ean);
                 if (byEan != null && byEan.Id != row.Id)
-                    return (null, $"Varianta s EAN '{ean}' je již evidována jako {Describe(byEan)}");
+                    return (null, $"Varianta s EAN '{ean}' je již evidována jako {GetProductKey(byEan)}");
 
                 row.Sku = sku;
                 row.Ean = ean;
@@ -156,7 +156,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                 return (rows, errors);
             }
 
-            if (!combinations.Any(combination => !string.IsNullOrEmpty(_productBuilder.GetEan(product, combination).ean)))
+            if (!combinations.Any(combination => !string.IsNullOrEmpty(_productBuilder.GetEan(product, combination).Ean)))
             {
                 errors.Add($"{name}: V produktu nemá žádná varianta přiřazený EAN.");
                 return (rows, errors);
@@ -213,12 +213,14 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                 errors.Any() ? string.Join(Environment.NewLine, errors) : null);
         }
 
-        protected virtual async Task FailProductAsync(OttoAccount account, OttoProduct row, string error, string issues, string details, bool log = true)
+        protected virtual async Task FailProductAsync(OttoAccount account, OttoProduct row, string error, string issues = null, string details = null, bool log = true,
+            bool countAttempt = true, bool refreshStatus = false)
         {
             var settings = await LoadSettingsAsync();
             var maxAttempts = Math.Max(1, settings.MaxAttempts);
 
-            row.Attempts++;
+            if (countAttempt)
+                row.Attempts++;
             row.LastError = CommonHelper.EnsureMaximumLength(error, 4000);
             row.LastIssues = issues;
             row.ProcessId = null;
@@ -244,6 +246,10 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                 await _logService.LogAsync(account, OttoLogType.Product, OttoLogLevel.Error,
                     $"{GetRowText(row)}: chyba ({row.Attempts}/{maxAttempts}) - {error}",
                     details ?? issues, productId: row.ProductId, sku: row.Sku);
+
+            //a row already on OTTO shows its marketplace status again
+            if (refreshStatus && IsOnOtto(row))
+                await RefreshRowStatusAsync(account, row);
         }
 
         protected virtual async Task SkipProductAsync(OttoAccount account, OttoProduct row, string reason)

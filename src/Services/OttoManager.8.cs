@@ -23,7 +23,7 @@ public partial class OttoManager
     {
         var deadline = DateTime.UtcNow.Add(budget);
 
-        var (pendingProcessIds, pendingPriceProcessIds) = await _ottoProductService.GetPendingProcessIdsAsync(account.Id);
+        var (pendingProcessIds, pendingPriceProcessIds) = await _ottoProductService.GetOttoProcessIdsAsync(account.Id);
 
         var pending = pendingProcessIds
             .Select(id => (ProcessId: id, IsPrice: false))
@@ -55,7 +55,7 @@ public partial class OttoManager
 
                 if (string.Equals(response.Data.State, OttoDefaults.FinishedProcessState, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    await ApplyFinishedProcessAsync(account, processId, response.Data, isPrice);
+                    await GetTaskStatusAsync(account, response.Data, processId, isPrice);
                     continue;
                 }
 
@@ -159,7 +159,7 @@ public partial class OttoManager
             return;
         }
 
-        var rows = await _ottoProductService.GetRowsForDeliveryInformationAsync(account.Id, expectedProfile,
+        var rows = await _ottoProductService.GetCachedSellableAsync(account.Id, expectedProfile,
             OttoDefaults.DeliveryInfoBatchSize * 5);
         var sent = 0;
 

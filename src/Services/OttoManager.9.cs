@@ -156,7 +156,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                 await _accountService.UpdateAccountAsync(account);
             }
 
-            foreach (var row in await _ottoProductService.GetRowsWithoutStatusAsync(account.Id,
+            foreach (var row in await _ottoProductService.GetSentFirstCheckAsync(account.Id,
                 utcNow.Add(-OttoDefaults.StatusRefreshInterval), OttoDefaults.StatusRefreshPerRun))
             {
                 await RefreshRowStatusAsync(account, row);
@@ -180,7 +180,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
 
             foreach (var row in neverSent)
             {
-                MarkLocallyRemoved(row, null);
+                MarkProductRemoved(row, null);
                 removed++;
             }
 
@@ -221,7 +221,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
 
                 foreach (var row in chunk)
                 {
-                    MarkLocallyRemoved(row, processId);
+                    MarkProductRemoved(row, processId);
                 }
 
                 await _ottoProductService.UpdateOttoProductsAsync(chunk);
@@ -279,7 +279,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             var result = new OttoRunResult();
 
             // Only one upload runs at a time.
-            if (!await d.WaitAsync(waitForRun ? OttoDefaults.ManualRunWait : TimeSpan.Zero))
+            if (!await _taskRunLock.WaitAsync(waitForRun ? OttoDefaults.ManualRunWait : TimeSpan.Zero))
             {
                 result.IsBusy = true;
 
@@ -312,16 +312,16 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                         }
 
                         var limit = Math.Max(1, settings.ProductsPerRun);
-                        var rows = await _ottoProductService.GetRowsToUploadAsync(account.Id, DateTime.UtcNow, limit);
+                        var rows = await _ottoProductService.GetDueForStatusRetryAsync(account.Id, DateTime.UtcNow, limit);
 
-                        await UploadRowsAsync(account, rows, result);
+                        await ProcessAsync(account, rows, result);
 
                         if (rows.Count < limit)
                         {
                             // The remaining capacity goes to changed rows.
-                            rows = await _ottoProductService.GetChangedRowsAsync(account.Id, limit - rows.Count);
+                            rows = await _ottoProductService.GetProductsToExportAsync(account.Id, limit - rows.Count);
 
-                            await UploadRowsAsync(account, rows, result);
+                            await ProcessAsync(account, rows, result);
                         }
 
                         await PollProcessesAsync(account, OttoDefaults.ProcessPollWait);
@@ -339,7 +339,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             }
             finally
             {
-                d.Release();
+                _taskRunLock.Release();
             }
 
             return result;

@@ -539,8 +539,8 @@ public class OttoProductBuilder
         {
             //manual mapping has the highest priority
             var mappedId = OttoManager.ParseMapping(account.BrandMapping)
-                .FirstOrDefault(line => string.Equals(line.Source, brandName, StringComparison.InvariantCultureIgnoreCase))
-                .Target;
+                .FirstOrDefault(line => string.Equals(line.Key, brandName, StringComparison.InvariantCultureIgnoreCase))
+                .Value;
 
             if (!string.IsNullOrEmpty(mappedId))
                 return (mappedId, null);
@@ -639,8 +639,8 @@ public class OttoProductBuilder
         var names = new List<string>();
 
         var mapping = OttoManager.ParseMapping(account.AttributeMapping)
-            .GroupBy(line => line.Source, StringComparer.InvariantCultureIgnoreCase)
-            .ToDictionary(lines => lines.Key, lines => lines.First().Target, StringComparer.InvariantCultureIgnoreCase);
+            .GroupBy(line => line.Key, StringComparer.InvariantCultureIgnoreCase)
+            .ToDictionary(lines => lines.Key, lines => lines.First().Value, StringComparer.InvariantCultureIgnoreCase);
 
         string MapName(string name)
         {

@@ -20,13 +20,13 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
 
         protected async Task<IDictionary<int, OttoCategoryMap>> GetCachedMappingsAsync(int accountId)
         {
-            if (_cachedMappings.TryGetValue(accountId, out var mapping))
+            if (_mapsByAccount.TryGetValue(accountId, out var mapping))
                 return mapping;
 
             var query = _categoryMapRepository.Table.Where(map => map.AccountId == accountId);
             var items = await query.ToListAsync();
             var result = items.GroupBy(map => map.CategoryId).ToDictionary(group => group.Key, group => group.First());
-            _cachedMappings[accountId] = result;
+            _mapsByAccount[accountId] = result;
 
             return result;
         }

@@ -57,7 +57,7 @@ public partial class OttoProductService
 
     public async Task InsertOttoCategoryMapAsync(int accountId, int categoryId, string? ottoCategory)
     {
-        _ottoCategoryTreeCache.Remove(accountId);
+        _mapsByAccount.Remove(accountId);
 
         var existing = await _categoryMapRepository.Table
             .FirstOrDefaultAsync(item => item.AccountId == accountId && item.CategoryId == categoryId);

@@ -1,8 +1,8 @@
 /*
  * Reads, filters and writes marketplace product rows and the category mappings of an account,
  * using nopCommerce repositories and LINQ queries that the database runs. Most queries are scoped
- * to one account and ignore rows whose Deleted flag is set. The sync worker queries pick due rows
- * in a fixed order and cap them at a count the caller passes in. Category resolution loads every
+ * to one account. The sync worker queries pick due rows in a fixed order and cap them at a count
+ * the caller passes in. Category resolution loads every
  * shop category into a dictionary keyed by id. It then walks ParentCategoryId links until it
  * reaches a mapped ancestor, and falls back to the account's default category when none is found.
  * All writes pass false to the repository, so nopCommerce publishes no entity events for them.
@@ -25,7 +25,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
     /// <summary>
     /// Service managing <see cref="OttoProduct"/> records
     /// </summary>
-    public class OttoProductService
+    public partial class OttoProductService
     {
         #region Fields
 
@@ -139,7 +139,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                 // deleted one, are left out.
                 var chunk = distinctIds.Skip(i).Take(500).ToArray();
                 var rows = await _ottoProductRepository.Table
-                    .Where(p => chunk.Contains(p.Id) && !p.Deleted)
+                    .Where(p => chunk.Contains(p.Id))
                     .ToListAsync();
 
                 result.AddRange(rows);
@@ -156,7 +156,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             => string.IsNullOrWhiteSpace(sku)
                 ? null
                 : await _ottoProductRepository.Table
-                    .Where(p => p.AccountId == accountId && p.Sku == sku.Trim() && !p.Deleted)
+                    .Where(p => p.AccountId == accountId && p.Sku == sku.Trim())
                     .FirstOrDefaultAsync();
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             {
                 var chunk = distinctSkus.Skip(i).Take(500).ToArray();
                 var rows = await _ottoProductRepository.Table
-                    .Where(p => p.AccountId == accountId && !p.Deleted && chunk.Contains(p.Sku))
+                    .Where(p => p.AccountId == accountId && chunk.Contains(p.Sku))
                     .ToListAsync();
 
                 // When a later row has a key equal to an earlier one, it replaces that entry
@@ -194,7 +194,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             => string.IsNullOrWhiteSpace(ean)
                 ? null
                 : await _ottoProductRepository.Table
-                    .Where(p => p.AccountId == accountId && p.Ean == ean.Trim() && !p.Deleted)
+                    .Where(p => p.AccountId == accountId && p.Ean == ean.Trim())
                     .FirstOrDefaultAsync();
 
         /// <summary>
@@ -203,7 +203,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         public virtual async Task<OttoProduct> GetOttoProductAsync(int accountId, int productId, int combinationId)
             => await _ottoProductRepository.Table
                 .Where(p => p.AccountId == accountId && p.ProductId == productId
-                    && p.CombinationId == combinationId && !p.Deleted)
+                    && p.CombinationId == combinationId)
                 .FirstOrDefaultAsync();
 
         /// <summary>
@@ -212,7 +212,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         /// </summary>
         public virtual async Task<IList<OttoProduct>> GetOttoProductsByProductAsync(int productId, int accountId = 0)
             => await _ottoProductRepository.Table
-                .Where(p => p.ProductId == productId && !p.Deleted
+                .Where(p => p.ProductId == productId
                     && (accountId == 0 || p.AccountId == accountId))
                 .ToListAsync();
 
@@ -221,7 +221,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         /// </summary>
         public virtual async Task<IList<OttoProduct>> GetOttoProductsByProcessAsync(int accountId, string processId)
             => await _ottoProductRepository.Table
-                .Where(p => p.AccountId == accountId && p.ProcessId == processId && !p.Deleted)
+                .Where(p => p.AccountId == accountId && p.ProcessId == processId)
                 .ToListAsync();
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         /// </summary>
         public virtual async Task<IList<OttoProduct>> GetOttoProductsByPriceProcessAsync(int accountId, string priceProcessId)
             => await _ottoProductRepository.Table
-                .Where(p => p.AccountId == accountId && p.PriceProcessId == priceProcessId && !p.Deleted)
+                .Where(p => p.AccountId == accountId && p.PriceProcessId == priceProcessId)
                 .ToListAsync();
 
         /// <summary>
@@ -237,29 +237,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         /// price stream)
         /// </summary>
         public virtual async Task<(IList<string> productIds, IList<string> priceIds)> GetPendingProcessIdsAsync(int accountId)
-        {
-            // A product stream process counts as pending while a row has a non-empty ProcessId but
-            // LastStatusOn is still null. Distinct returns each process id once, even when many
-            // rows share it.
-            var productIds = await _ottoProductRepository.Table
-                .Where(p => p.AccountId == accountId && p.ProcessId != null && p.ProcessId != ""
-                    && p.LastStatusOn == null && !p.Deleted)
-                .Select(p => p.ProcessId)
-                .Distinct()
-                .ToListAsync();
-
-            // The price stream follows the same rule with its own fields, PriceProcessId and
-            // PriceStatusOn. The two lists are filled separately, so a row can appear in one, both
-            // or neither.
-            var priceIds = await _ottoProductRepository.Table
-                .Where(p => p.AccountId == accountId && p.PriceProcessId != null && p.PriceProcessId != ""
-                    && p.PriceStatusOn == null && !p.Deleted)
-                .Select(p => p.PriceProcessId)
-                .Distinct()
-                .ToListAsync();
-
-            return (productIds, priceIds);
-        }
+            => await GetOttoProcessIdsAsync(accountId);
 
         #endregion
 
@@ -320,38 +298,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             int? categoryId = null,
             int pageIndex = 0,
             int pageSize = int.MaxValue)
-        {
-            // The filters below are added one after another, so they combine with AND. A null or
-            // blank argument adds no condition.
-            var query = _ottoProductRepository.Table.Where(p => p.AccountId == accountId && !p.Deleted);
-
-            if (statusId.HasValue)
-                query = query.Where(p => p.StatusId == statusId.Value);
-
-            if (!string.IsNullOrWhiteSpace(searchText))
-            {
-                var text = searchText.Trim();
-                // This query stays a subquery inside the main statement. A row matches on its own
-                // SKU, EAN or combination SKU, or when its shop product's name or SKU contains the
-                // text. Deleted shop products are ignored.
-                var products = _productRepository.Table.Where(p => !p.Deleted
-                    && (p.Name.Contains(text) || p.Sku.Contains(text)));
-                query = query.Where(p => p.Sku.Contains(text) || p.Ean.Contains(text) || p.CombinationSku.Contains(text)
-                    || products.Any(pr => pr.Id == p.ProductId));
-            }
-
-            if (categoryId.HasValue)
-            {
-                // Only direct product-category assignments match. A product that sits only in a
-                // sub-category of categoryId is not found.
-                var productCategories = _productCategoryRepository.Table.Where(pc => pc.CategoryId == categoryId.Value);
-                query = query.Where(p => productCategories.Any(pc => pc.ProductId == p.ProductId));
-            }
-
-            // Results are sorted by SKU. The default pageSize of int.MaxValue returns everything
-            // as a single page.
-            return await query.OrderBy(p => p.Sku).ToPagedListAsync(pageIndex, pageSize);
-        }
+            => await GetProductsAsync(accountId, statusId, categoryId, searchText, pageIndex, pageSize);
 
         #endregion
 
@@ -361,93 +308,27 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         /// Gets the rows which should be uploaded or updated on the OTTO side
         /// </summary>
         public virtual async Task<IList<OttoProduct>> GetRowsToUploadAsync(int accountId, DateTime utcNow, int maxCount)
-        {
-            // The first block chooses what makes a row due: a waiting or unknown status, or an
-            // error whose retry time has passed and whose TryCount is below MaxTryCount. A passed
-            // NextCheckOnUtc also makes a row due, unless it waits for edit or delete. The second
-            // block restricts candidates to waiting, unknown, error or listed statuses. Because of
-            // it, the check-time branch only ever returns rows in one of those statuses. Rows
-            // without a shop product (ProductId 0) are never returned.
-            var query = _ottoProductRepository.Table.Where(p => p.AccountId == accountId && !p.Deleted
-                && p.ProductId > 0
-                && (p.StatusId == (int)OttoProductStatus.WaitingForUpload
-                    || p.StatusId == (int)OttoProductStatus.WaitingForUpdate
-                    || p.StatusId == (int)OttoProductStatus.StatusUnknown
-                    || (p.StatusId == (int)OttoProductStatus.Error && p.NextRetryOnUtc != null && p.NextRetryOnUtc <= utcNow && p.TryCount < OttoPluginDefaults.MaxTryCount)
-                    || (p.NextCheckOnUtc != null && p.NextCheckOnUtc <= utcNow
-                        && p.StatusId != (int)OttoProductStatus.WaitingForEdit
-                        && p.StatusId != (int)OttoProductStatus.WaitingForDelete))
-                && (p.StatusId == (int)OttoProductStatus.WaitingForUpload
-                    || p.StatusId == (int)OttoProductStatus.WaitingForUpdate
-                    || p.StatusId == (int)OttoProductStatus.StatusUnknown
-                    || p.StatusId == (int)OttoProductStatus.Error
-                    || GetListedStatusIds().Contains(p.StatusId)));
-
-            // The oldest rows by creation time come first, capped at maxCount, so a backlog is
-            // worked off in the order the rows were created.
-            return await query.OrderBy(p => p.CreatedOnUtc).Take(maxCount).ToListAsync();
-        }
+            => await GetDueForStatusRetryAsync(accountId, utcNow, maxCount);
 
         /// <summary>
-        /// Gets the rows of the delta status check (<see cref="OttoProduct.Changed"/>)
+        /// Gets the listed rows whose shop product changed since their last submission
         /// </summary>
         public virtual async Task<IList<OttoProduct>> GetChangedRowsAsync(int accountId, int maxCount)
-        {
-            var listedStatusIds = GetListedStatusIds();
-            // Only listed rows flagged Changed are returned, and rows waiting for edit or delete
-            // are excluded. The row whose price or data changed longest ago is served first.
-            return await _ottoProductRepository.Table.Where(p => p.AccountId == accountId && !p.Deleted && p.Changed
-                    && listedStatusIds.Contains(p.StatusId)
-                    && p.StatusId != (int)OttoProductStatus.WaitingForEdit
-                    && p.StatusId != (int)OttoProductStatus.WaitingForDelete)
-                .OrderBy(p => p.PriceOrDataChangedOnUtc)
-                .Take(maxCount)
-                .ToListAsync();
-        }
+            => await GetProductsToExportAsync(accountId, maxCount);
 
         /// <summary>
         /// Gets the rows which are negotiating their exemption with OTTO and are due for a delivery
         /// information check
         /// </summary>
         public virtual async Task<IList<OttoProduct>> GetRowsForDeliveryInformationAsync(int accountId, string expected, int maxCount)
-        {
-            var statusIds = GetListedStatusIds();
-            // InformationRequestedExpectedClosure is compared to expected as a string, so the
-            // comparison is lexical. A row is due only when its stored value sorts at or before
-            // expected, which needs both strings in the same sortable format. Rows without a
-            // request timestamp or an expected closure are never returned.
-            var query = _ottoProductRepository.Table.Where(p => p.AccountId == accountId && !p.Deleted
-                && statusIds.Contains(p.StatusId) && p.WaitingForOtto
-                && p.DeliveryInfoWasRequested != null
-                && p.InformationRequestedExpectedClosure != null
-                && string.Compare(p.InformationRequestedExpectedClosure, expected) <= 0);
-
-            // The row whose delivery information was requested earliest comes first.
-            return await query.OrderBy(p => p.DeliveryInfoWasRequested)
-                .Take(maxCount)
-                .ToListAsync();
-        }
+            => await GetCachedSellableAsync(accountId, expected, maxCount);
 
         /// <summary>
         /// Gets the rows which still lack a status despite being within the check window of
         /// upload status check
         /// </summary>
         public virtual async Task<IList<OttoProduct>> GetRowsWithoutStatusAsync(int accountId, DateTime checkedBeforeUtc, int maxCount)
-        {
-            // A row qualifies when it was uploaded successfully before checkedBeforeUtc, has never
-            // been checked (CheckedOnUtc is null), and has no open information request.
-            var query = _ottoProductRepository.Table.Where(p => p.AccountId == accountId && !p.Deleted
-                && GetListedStatusIds().Contains(p.StatusId)
-                && p.LastSuccessfulUploadOnUtc != null
-                && p.InformationRequestedExpectedClosure == null && p.CheckedOnUtc == null
-                && p.LastSuccessfulUploadOnUtc < checkedBeforeUtc);
-
-            // The oldest successful upload is handled first, so rows that have waited longest for
-            // a status are checked before newer ones.
-            return await query.OrderBy(p => p.LastSuccessfulUploadOnUtc)
-                .Take(maxCount)
-                .ToListAsync();
-        }
+            => await GetSentFirstCheckAsync(accountId, checkedBeforeUtc, maxCount);
 
         /// <summary>
         /// Gets the next chunk of OTTO rows for a batch price and quantity update (keyset pagination
@@ -461,7 +342,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             // lowest listed ids. If the last of these is 412, the next call passes 412. An empty
             // result means every row has been read. Rows inserted behind the cursor are not seen
             // until a new pass starts.
-            var query = _ottoProductRepository.Table.Where(p => p.AccountId == accountId && !p.Deleted
+            var query = _ottoProductRepository.Table.Where(p => p.AccountId == accountId
                 && p.Id > afterId && listedStatusIds.Contains(p.StatusId));
 
             return await query.OrderBy(p => p.Id).Take(count).ToListAsync();
@@ -475,25 +356,14 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             var sellableIds = GetSellableStatusIds();
             // AnyAsync stops at the first match instead of counting every row.
             return await _ottoProductRepository.Table
-                .AnyAsync(p => p.AccountId == accountId && !p.Deleted && sellableIds.Contains(p.StatusId));
+                AnyAsync(p => p.AccountId == accountId && sellableIds.Contains(p.StatusId));
         }
 
         /// <summary>
         /// Gets the row count per account and status
         /// </summary>
         public virtual async Task<IList<(int accountId, OttoProductStatus status, int count)>> GetStatusCountsAsync()
-        {
-            // Grouping and counting run in the database. A status with no rows for an account is
-            // absent from the result instead of having a count of 0.
-            var result = await _ottoProductRepository.Table.Where(p => !p.Deleted)
-                .GroupBy(p => new { p.AccountId, p.StatusId })
-                .Select(group => new { group.Key.AccountId, group.Key.StatusId, Count = group.Count() })
-                .ToListAsync();
-
-            // The stored status id is cast to the enum without a check, so an id with no named
-            // member still appears, carrying its raw value.
-            return result.Select(item => (item.AccountId, (OttoProductStatus)item.StatusId, item.Count)).ToList();
-        }
+            => await GetOttoSummaryAsync();
 
         #endregion
 
@@ -575,29 +445,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         /// Resets the try count of all retryable error rows so that they are uploaded again
         /// </summary>
         public virtual async Task<int> RetryFailedAsync(int accountId)
-        {
-            // Only error rows marked Retryable are touched. Other error rows keep their try count
-            // and message.
-            var rows = await _ottoProductRepository.Table.Where(p => p.AccountId == accountId && !p.Deleted
-                && p.StatusId == (int)OttoProductStatus.Error && p.Retryable).ToListAsync();
-
-            // Each row's TryCount, NextRetryOnUtc and StatusMessage are cleared and its
-            // UpdatedOnUtc is stamped. The status stays Error.
-            foreach (var row in rows)
-            {
-                row.TryCount = 0;
-                row.NextRetryOnUtc = null;
-                row.StatusMessage = string.Empty;
-                row.UpdatedOnUtc = DateTime.UtcNow;
-            }
-
-            // The batch update runs only when something matched. The returned count is the number
-            // of rows reset, or 0.
-            if (rows.Any())
-                await _ottoProductRepository.UpdateAsync(rows, false);
-
-            return rows.Count;
-        }
+            => await ResetUploadErrorsAsync(accountId);
 
         #endregion
 
@@ -607,41 +455,13 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         /// Gets the account's category mappings by category id
         /// </summary>
         public virtual async Task<IDictionary<int, OttoCategoryMap>> GetCategoryMapsAsync(int accountId)
-            => (await _categoryMapRepository.GetAllAsync(query => query.Where(map => map.AccountId == accountId)))
-                .GroupBy(map => map.CategoryId)
-                .ToDictionary(group => group.Key, group => group.First());
+            => await GetCachedMappingsAsync(accountId);
 
         /// <summary>
         /// Creates or removes an account's category mapping
         /// </summary>
         public virtual async Task SaveCategoryMapAsync(int accountId, int categoryId, string ottoCategory)
-        {
-            // The existing mapping is looked up by account and category, taking the first one if
-            // there are duplicates.
-            var map = (await _categoryMapRepository.GetAllAsync(query =>
-                query.Where(m => m.AccountId == accountId && m.CategoryId == categoryId))).FirstOrDefault();
-
-            // A blank OTTO category removes the mapping if there is one. If there is none, nothing
-            // changes.
-            if (string.IsNullOrWhiteSpace(ottoCategory))
-            {
-                if (map != null)
-                    await _categoryMapRepository.DeleteAsync(map, false);
-
-                return;
-            }
-
-            if (map == null)
-            {
-                // The category text is stored trimmed, in new and in updated mappings alike.
-                await _categoryMapRepository.InsertAsync(new OttoCategoryMap { AccountId = accountId, CategoryId = categoryId, OttoCategory = ottoCategory.Trim() }, false);
-            }
-            else
-            {
-                map.OttoCategory = ottoCategory.Trim();
-                await _categoryMapRepository.UpdateAsync(map, false);
-            }
-        }
+            => await InsertOttoCategoryMapAsync(accountId, categoryId, ottoCategory);
 
         /// <summary>
         /// Gets the OTTO category a category - or, failing that, the nearest mapped ancestor -

@@ -249,7 +249,7 @@ public class OttoAccountController : BaseAdminController
     {
         var accounts = (await _accountService.GetAllAccountsAsync(false)).ToPagedList(searchModel);
         var stores = (await _storeService.GetAllStoresAsync()).ToDictionary(store => store.Id, store => store.Name);
-        var counts = await _ottoProductService.GetStatusCountsAsync();
+        var counts = await _ottoProductService.GetOttoSummaryAsync();
 
         var model = await new AccountListModel().PrepareToGridAsync(searchModel, accounts, () =>
             accounts.SelectAwait(async account =>

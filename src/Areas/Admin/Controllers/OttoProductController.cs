@@ -121,9 +121,9 @@ public class OttoProductController : BaseAdminController
             return Json(new OttoProductListModel().PrepareToGrid(searchModel, new List<OttoProductModel>().ToPagedList(searchModel), () => new List<OttoProductModel>()));
 
         //get the Otto product list
-        var rows = await _ottoProductService.SearchOttoProductsAsync(account.Id,
+        var rows = await _ottoProductService.GetProductsAsync(account.Id,
             statusId: searchModel.StatusId <= 0 ? null : searchModel.StatusId,
-            keyword: searchModel.SearchText,
+            searchText: searchModel.SearchText,
             categoryId: searchModel.CategoryId <= 0 ? null : searchModel.CategoryId,
             pageIndex: searchModel.Page - 1, pageSize: searchModel.PageSize);
 
@@ -187,7 +187,7 @@ public class OttoProductController : BaseAdminController
     [HttpPost, CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public virtual async Task<IActionResult> RetryFailed(int accountId)
     {
-        var count = await _ottoProductService.RetryFailedAsync(accountId);
+        var count = await _ottoProductService.ResetUploadErrorsAsync(accountId);
         var text = await _localizationService.GetResourceAsync("ZENDATRA.Otto.Product.FailedRetried");
 
         return Json(new { success = true, message = string.Format(text, count) });
