@@ -20,6 +20,16 @@ public class OttoDefaults
     public static string ResourcePrefix => "plugins.marketplace.otto";
 
     /// <summary>
+    /// The prefix for locale resource keys that are built by appending a key to it
+    /// </summary>
+    public static string LocalesPrefix => $"{ResourcePrefix}.";
+
+    /// <summary>
+    /// The name of the plugin shown in log messages
+    /// </summary>
+    public static string ApplicationName => "Otto Marketplace";
+
+    /// <summary>
     /// The route name for the configuration page
     /// </summary>
     public static string ConfigurationRouteName => "Plugin.Marketplace.Otto.Configure";
@@ -527,6 +537,39 @@ public class OttoDefaults
     /// The maximum number of orders processed in one run of the personal data cleanup
     /// </summary>
     public static int PiiCleanupBatchSize => 500;
+
+    #endregion
+
+    #region Views
+
+    /// <summary>
+    /// The view of the account list
+    /// </summary>
+    public static string AccountsView => "~/Plugins/Marketplace.Otto/Areas/Admin/Views/OttoAccount/List.cshtml";
+
+    /// <summary>
+    /// The view of the account create and edit form
+    /// </summary>
+    public static string AccountEditView => "~/Plugins/Marketplace.Otto/Areas/Admin/Views/OttoAccount/Edit.cshtml";
+
+    #endregion
+
+    #region Update Tasks
+
+    /// <summary>
+    /// The state of a finished update task of OTTO (compared case-insensitively)
+    /// </summary>
+    public static string FinishedProcessState => "DONE";
+
+    /// <summary>
+    /// The error written to a product row whose update task expired before its result was read
+    /// </summary>
+    public static string ProcessExpiredError => Services.OttoManager.ProductUpdateTaskExpiredMessage;
+
+    /// <summary>
+    /// The error of a product row that a new submission keeps, so a second expiry of its update task is recognized
+    /// </summary>
+    public static string ArchivedLastError => ProcessExpiredError;
 
     #endregion
 

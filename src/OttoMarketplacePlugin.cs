@@ -1,5 +1,4 @@
 using MelveVo.Plugin.Marketplace.Otto.Areas.Admin.Components;
-using MelveVo.Plugin.Marketplace.Otto.Configuration;
 using MelveVo.Plugin.Marketplace.Otto.Domain;
 using MelveVo.Plugin.Marketplace.Otto.Logger;
 using Nop.Core;

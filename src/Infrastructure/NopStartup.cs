@@ -43,7 +43,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Infrastructure
             services.AddScoped<TestDataPlugin>();
 
             //logger
-            services.AddScoped(_ => new ZENDATRALogger(true));
+            services.AddScoped(_ => new FNSLogger(true));
         }
 
         /// <summary>

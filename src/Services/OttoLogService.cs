@@ -11,7 +11,7 @@ public class OttoLogService
 {
     #region Ctor
 
-    public OttoLogService(ZENDATRALogger zendatraLogger,
+    public OttoLogService(FNSLogger zendatraLogger,
         IRepository<OttoLog> logRepository,
         ISettingService settingService)
     {
@@ -162,7 +162,7 @@ public class OttoLogService
 
     #region Properties
 
-    protected readonly ZENDATRALogger _zendatraLogger;
+    protected readonly FNSLogger _zendatraLogger;
     protected readonly IRepository<OttoLog> _logRepository;
     protected readonly ISettingService _settingService;
 

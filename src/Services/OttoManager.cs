@@ -18,6 +18,7 @@ using Nop.Services.Common;
 using Nop.Services.Configuration;
 using Nop.Services.Customers;
 using Nop.Services.Directory;
+using Nop.Services.Events;
 using Nop.Services.Localization;
 using Nop.Services.Logging;
 using Nop.Services.Orders;
@@ -37,7 +38,7 @@ public partial class OttoManager
     protected const string DeliveryInformationErrorPrefix = "Delivery information: ";
     protected const string QuantityErrorPrefix = "Quantity: ";
 
-    private const string ProductUpdateTaskExpiredMessage = "The update task of OTTO expired before its result was read, the variation is sent again";
+    internal const string ProductUpdateTaskExpiredMessage = "The update task of OTTO expired before its result was read, the variation is sent again";
 
     #endregion
 
@@ -46,7 +47,7 @@ public partial class OttoManager
     protected readonly AddressSettings _addressSettings;
     protected readonly CurrencySettings _currencySettings;
     protected readonly CustomerSettings _customerSettings;
-    protected readonly ZENDATRALogger _zendatraLogger;
+    protected readonly FNSLogger _zendatraLogger;
 
     protected readonly IAddressService _addressService;
     protected readonly ICountryService _countryService;
@@ -88,7 +89,7 @@ public partial class OttoManager
     public OttoManager(AddressSettings addressSettings,
         CurrencySettings currencySettings,
         CustomerSettings customerSettings,
-        ZENDATRALogger zendatraLogger,
+        FNSLogger zendatraLogger,
         IAddressService addressService,
         ICountryService countryService,
         ICurrencyService currencyService,

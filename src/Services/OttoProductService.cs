@@ -356,7 +356,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             var sellableIds = GetSellableStatusIds();
             // AnyAsync stops at the first match instead of counting every row.
             return await _ottoProductRepository.Table
-                AnyAsync(p => p.AccountId == accountId && sellableIds.Contains(p.StatusId));
+                .AnyAsync(p => p.AccountId == accountId && sellableIds.Contains(p.StatusId));
         }
 
         /// <summary>

@@ -14,22 +14,22 @@ public class ConfigurationValidator : BaseNopValidator<ConfigurationModel>
     {
         RuleFor(model => model.LogRetentionDays)
             .GreaterThanOrEqualTo(0)
-            .WithMessageAwait(localizationService.GetResourceAsync(OttoConstants.ResourcesPrefix + "Config.LogRetentionDays.Invalid"));
+            .WithMessageAwait(localizationService.GetResourceAsync(OttoDefaults.ResourcePrefix + "Config.LogRetentionDays.Invalid"));
 
         RuleFor(model => model.PiiRetentionDays)
             .InclusiveBetween(1, 365)
-            .WithMessageAwait(localizationService.GetResourceAsync(OttoConstants.ResourcesPrefix + "Config.PiiRetentionDays.Invalid"));
+            .WithMessageAwait(localizationService.GetResourceAsync(OttoDefaults.ResourcePrefix + "Config.PiiRetentionDays.Invalid"));
 
         RuleFor(model => model.MaxAttempts)
             .InclusiveBetween(1, 100)
-            .WithMessageAwait(localizationService.GetResourceAsync(OttoConstants.ResourcesPrefix + "Config.Scheduler.MaxAttempts.Invalid"));
+            .WithMessageAwait(localizationService.GetResourceAsync(OttoDefaults.ResourcePrefix + "Config.Scheduler.MaxAttempts.Invalid"));
 
         RuleFor(model => model.ProductsPerRun)
             .InclusiveBetween(1, 5000)
-            .WithMessageAwait(localizationService.GetResourceAsync(OttoConstants.ResourcesPrefix + "Config.Scheduler.ProductsPerRun.Invalid"));
+            .WithMessageAwait(localizationService.GetResourceAsync(OttoDefaults.ResourcePrefix + "Config.Scheduler.ProductsPerRun.Invalid"));
 
         RuleFor(model => model.PriceQuantityPerRun)
             .InclusiveBetween(1, 10000)
-            .WithMessageAwait(localizationService.GetResourceAsync(OttoConstants.ResourcesPrefix + "Config.Scheduler.PriceQuantityPerRun.Invalid"));
+            .WithMessageAwait(localizationService.GetResourceAsync(OttoDefaults.ResourcePrefix + "Config.Scheduler.PriceQuantityPerRun.Invalid"));
     }
 }
