@@ -24,7 +24,7 @@ public static class EnumSelectListExtensions
         var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
 
         var items = new List<SelectListItem>();
-        foreach (var value in Enum.GetValues<TEnum>())
+        foreach (var value in Enum.GetValues<TEnum>().Distinct())
         {
             items.Add(new SelectListItem
             {
