@@ -1,0 +1,42 @@
+using LinqToDB.Data;
+using Nop.Core.Domain.ScheduleTasks;
+using Nop.Data;
+using Nop.Services.Configuration;
+using Nop.Services.Localization;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace MelveVo.Plugin.Marketplace.Otto.Tests;
+
+public class InstallTests : IClassFixture<ShopFixture>
+{
+    private readonly ShopFixture _shop;
+
+    public InstallTests(ShopFixture shop) => _shop = shop;
+
+    [Fact]
+    public async Task FirstStartInstallsThePlugin()
+    {
+        var page = await _shop.Client.GetStringAsync("/Admin");
+        Assert.Contains("/plugins/OttoMarketplace/Configure", page);
+
+        await _shop.InScopeAsync<object>(async services =>
+        {
+            var connection = services.GetRequiredService<NopDataConnection>();
+            var tables = connection.Query<string>("select name from sqlite_master where type = 'table' and name like 'ZENDATRA_OttoMarketplace_%'").ToList();
+            Assert.Equal(6, tables.Count);
+            var indexes = connection.Query<string>("select name from sqlite_master where type = 'index' and name like 'IX_ZENDATRA_OttoMarketplace_%'").ToList();
+            Assert.Contains("IX_ZENDATRA_OttoMarketplace_Product_AccountId_StatusId", indexes);
+
+            var settings = await services.GetRequiredService<ISettingService>().LoadSettingAsync<OttoMarketplaceSettings>();
+            Assert.Equal(5, settings.MaxAttempts);
+            Assert.Equal(200, settings.ProductsPerRun);
+
+            var tasks = await services.GetRequiredService<IRepository<ScheduleTask>>().GetAllAsync();
+            Assert.Equal(4, tasks.Count(task => task.Type.StartsWith("MelveVo.Plugin.Marketplace.Otto.")));
+
+            var text = await services.GetRequiredService<ILocalizationService>().GetResourceAsync("Enums.MelveVo.Plugin.Marketplace.Otto.Domain.ListingMode.Automatic");
+            Assert.NotEqual("Enums.MelveVo.Plugin.Marketplace.Otto.Domain.ListingMode.Automatic", text);
+            return null;
+        });
+    }
+}
