@@ -55,6 +55,12 @@ public class ShopFixture : IDisposable
         }
     }
 
+    /// <summary>
+    /// Runs code with the manager subclass that reaches the work behind the licence check
+    /// </summary>
+    public Task<T> BehindLicenceAsync<T>(Func<ManagerBehindLicence, IServiceProvider, Task<T>> action)
+        => InScopeAsync(services => action(ActivatorUtilities.CreateInstance<ManagerBehindLicence>(services), services));
+
     public void Dispose()
     {
         Client.Dispose();
