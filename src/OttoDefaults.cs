@@ -601,22 +601,22 @@ public class OttoDefaults
     /// <summary>
     /// The cache key for the brands
     /// </summary>
-    public static CacheKey BrandsCacheKey => new("nop.fox.plugin.marketplace.otto.catalog.brands");
+    public static CacheKey BrandsCacheKey => new("nop.fox.plugin.marketplace.otto.catalog.{0}.brands");
 
     /// <summary>
     /// The cache key for the categories
     /// </summary>
-    public static CacheKey CategoriesCacheKey => new("nop.fox.plugin.marketplace.otto.catalog.categories");
+    public static CacheKey CategoriesCacheKey => new("nop.fox.plugin.marketplace.otto.catalog.{0}.categories");
 
     /// <summary>
     /// The cache key for the categories of a product group
     /// </summary>
-    public static CacheKey CategoryGroupCacheKey => new("nop.fox.plugin.marketplace.otto.catalog.categories.{0}");
+    public static CacheKey CategoryGroupCacheKey => new("nop.fox.plugin.marketplace.otto.catalog.{0}.categories.{1}");
 
     /// <summary>
     /// The cache key prefix for an account state
     /// </summary>
-    public static string AccountCacheKeyPrefix => "MelveVo.Plugin.Marketplace.Otto.Account.";
+    public static string AccountCacheKeyPrefix => "nop.fox.plugin.marketplace.otto.catalog.{0}.";
 
     #endregion
 

@@ -39,7 +39,7 @@ public class AdminMenuCreatedEventConsumer(ILocalizationService localizationServ
             var pluginMenuItem = new AdminMenuItem
             {
                 Title = await localizationService.GetResourceAsync($"{OttoDefaults.ResourcePrefix}Menu.Title.Marketplace"),
-                Url = "Admin/OttoMarketplace/Accounts",
+                Url = "Admin/OttoAccount/List",
                 Visible = true,
                 SystemName = $"{OttoDefaults.SystemName}.Top",
                 IconClass = "far fa-dot-circle",
@@ -76,12 +76,11 @@ public class AdminMenuCreatedEventConsumer(ILocalizationService localizationServ
         melveVoNode.ChildNodes = melveVoNode.ChildNodes.OrderBy(p => p.Title).ToList();
 
         // Sub-menus
-        pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Accounts", "Admin/OttoMarketplace/Accounts", "Otto.Accounts"));
+        pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Accounts", "Admin/OttoAccount/List", "Otto.Accounts"));
         pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Configuration", "Admin/OttoMarketplace/Configure", "Otto.Configuration"));
-        pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Account", "Admin/OttoMarketplace/Account", "Otto.Account"));
-        pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Mappings", "Admin/OttoMarketplace/Mappings", "Otto.Account"));
-        pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Logs", "Admin/OttoMarketplace/Logs", "Otto.Logs"));
-        pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.EmailTest", "Admin/OttoMarketplace/EmailTest", "Otto.EmailTest"));
+        pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Account", "Admin/OttoAccount/Create", "Otto.Account"));
+        pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Mappings", "Admin/OttoCategoryMap/List", "Otto.Account"));
+        pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Logs", "Admin/OttoLog/List", "Otto.Logs"));
     }
 
     /// <summary>

@@ -34,7 +34,10 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                 return;
             try
             {
-                await _ottoManager.ImportOrdersAsync();
+                //the run reports the licence refusal and failed accounts in its result: log them
+                var result = await _ottoManager.ImportOrdersAsync();
+                foreach (var error in result.Errors)
+                    await _logger.ErrorAsync(OttoDefaults.SystemName + " - " + error);
             }
             catch (Exception exception)
             {

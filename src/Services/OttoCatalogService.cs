@@ -307,7 +307,7 @@ public class OttoCatalogService
             if (!string.IsNullOrWhiteSpace(nextLink) && nextLink.Contains("continuationId=", StringComparison.InvariantCultureIgnoreCase))
             {
                 continuationId = Uri.UnescapeDataString(nextLink.Substring(nextLink.IndexOf("continuationId=",
-                    StringComparison.InvariantCultureIgnoreCase) + 7).Split('&')[0]);
+                    StringComparison.InvariantCultureIgnoreCase) + "continuationId=".Length).Split('&')[0]);
             }
 
             if (string.IsNullOrEmpty(continuationId))

@@ -62,8 +62,9 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                 if (!positionItems.Any())
                 {
                     // Nothing open on Otto for this parcel (e.g. Otto already cancelled the position,
-                    // or it was confirmed manually) - skip so the shop never runs an upload retry loop.
-                    await _genericAttributeService.SaveAttributeAsync(shipment, OttoDefaults.ShipmentSentAttribute, string.Empty);
+                    // or it was confirmed manually) - mark it skipped (an empty value is not stored) so the
+                    // shop never runs an upload retry loop.
+                    await _genericAttributeService.SaveAttributeAsync(shipment, OttoDefaults.ShipmentSentAttribute, "skipped");
                     await _logService.LogAsync(account, OttoLogType.Shipment, OttoLogLevel.Warning,
                         $"Shipment #{shipment.Id} of order #{order.CustomOrderNumber} contains no open Otto position item. Parcel skipped.",
                         orderId: order.Id, salesOrderId: record.SalesOrderId);

@@ -227,7 +227,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                 return;
 
             address.FirstName = address.LastName = address.Address1 = OttoDefaults.PiiRemovedText;
-            address.Address2 = address.Company = address.PhoneNumber = address.FaxNumber = null;
+            address.Address2 = address.Company = address.PhoneNumber = address.FaxNumber = address.Email = null;
             await _addressService.UpdateAddressAsync(address);
         }
 

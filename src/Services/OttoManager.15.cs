@@ -162,7 +162,7 @@ public partial class OttoManager
                     if (error is not null)
                     {
                         failedProductIds.Add(item.Product.Id);
-                        item.Product.LastError = Nop.Core.CommonHelper.EnsureMaximumLength("Otto: " + error, 4000);
+                        item.Product.LastError = Nop.Core.CommonHelper.EnsureMaximumLength(QuantityErrorPrefix + error, 4000);
                         acceptedProducts.Add(item.Product);
                     }
 
@@ -170,7 +170,7 @@ public partial class OttoManager
                 }
 
                 item.Product.LastQuantity = item.Quantity;
-                if (item.Product.LastError?.StartsWith("Otto: ", StringComparison.InvariantCulture) == true)
+                if (item.Product.LastError?.StartsWith(QuantityErrorPrefix, StringComparison.InvariantCulture) == true)
                     item.Product.LastError = null;
 
                 acceptedProducts.Add(item.Product);

@@ -127,7 +127,8 @@ public partial class OttoManager
     /// </summary>
     protected virtual async Task<Address> PrepareAddressAsync(OrderAddress address, string email)
     {
-        var countryCode = string.IsNullOrWhiteSpace(address.CountryCode) ? OttoDefaults.CountryCode : address.CountryCode.Trim();
+        //OTTO sends three-letter codes; the fallback is Germany's three-letter code
+        var countryCode = string.IsNullOrWhiteSpace(address.CountryCode) ? "DEU" : address.CountryCode.Trim();
         var country = await _countryService.GetCountryByThreeLetterIsoCodeAsync(countryCode)
             ?? throw new NopException($"The country with the ISO code '{countryCode}' could not be found in nopCommerce. Enable it under Configuration -> Countries.");
 

@@ -59,6 +59,14 @@ public partial class OttoManager
             return;
         }
 
+        await CancelPositionItemsAsync(account, order, ottoOrder, open);
+    }
+
+    /// <summary>
+    /// Sends the cancellation of the open position items of an order to OTTO (the work behind the licence check)
+    /// </summary>
+    protected virtual async Task CancelPositionItemsAsync(OttoAccount account, Order order, OttoOrder ottoOrder, IList<OttoOrderItem> open)
+    {
         var errors = new List<string>();
         var details = new List<string>();
         foreach (var item in open)

@@ -1,4 +1,4 @@
-// Stand-in for nopCommerce's admin menu: builds the host's menu, lets the consumers of
+// Stand-in for nopCommerce's admin menu: builds the host's menu (catalog, sales, configuration, system), lets the consumers of
 // AdminMenuCreatedEvent add their items and renders the visible ones.
 using Microsoft.AspNetCore.Mvc;
 using Nop.Services.Events;
@@ -17,6 +17,20 @@ public class AdminMenuViewComponent(IEventPublisher eventPublisher) : ViewCompon
     {
         var root = new AdminMenuItem { SystemName = "Home", Title = "Admin", Visible = true };
         root.ChildNodes.Add(new AdminMenuItem { SystemName = "Dashboard", Title = "Dashboard", Url = "Admin", Visible = true });
+        root.ChildNodes.Add(new AdminMenuItem
+        {
+            SystemName = "Catalog", Title = "Catalog", Visible = true,
+            ChildNodes =
+            [
+                new AdminMenuItem { SystemName = "Products", Title = "Products", Url = "Admin/Product/List", Visible = true },
+                new AdminMenuItem { SystemName = "Categories", Title = "Categories", Url = "Admin/Category/List", Visible = true }
+            ]
+        });
+        root.ChildNodes.Add(new AdminMenuItem
+        {
+            SystemName = "Sales", Title = "Sales", Visible = true,
+            ChildNodes = [new AdminMenuItem { SystemName = "Orders", Title = "Orders", Url = "Admin/Order/List", Visible = true }]
+        });
         root.ChildNodes.Add(new AdminMenuItem
         {
             SystemName = "Configuration", Title = "Configuration", Visible = true,

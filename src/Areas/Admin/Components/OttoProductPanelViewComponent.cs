@@ -127,7 +127,7 @@ public class OttoProductPanelViewComponent : NopViewComponent
         ViewBag.HideProductBlock = await _genericAttributeService.GetAttributeAsync<bool>(await _workContext.GetCurrentCustomerAsync(),
             OttoDefaults.HideProductBlock);
 
-        return View("~/Plugins/MelveVo.Marketplace.Otto/Areas/Admin/Views/Shared/Components/OttoProductPanel/Default.cshtml", model);
+        return View("~/Plugins/Marketplace.Otto/Areas/Admin/Views/Shared/Components/OttoProductPanel/Default.cshtml", model);
     }
 
     #endregion

@@ -120,10 +120,10 @@ public class OttoMarketplaceController : BaseAdminController
     {
         var taskDefinitions = new ((string Name, string Type, int Seconds) Task, string RunButtonName)[]
         {
-            (OttoDefaults.ImportOrdersTask, "scheduletask.otto.importorders"),
-            (OttoDefaults.SendShipmentsTask, "scheduletask.otto.sendshipments"),
-            (OttoDefaults.UploadProductsTask, "scheduletask.otto.uploadproducts"),
-            (OttoDefaults.SyncPriceQuantityTask, "scheduletask.otto.syncpricequantity")
+            (OttoDefaults.ImportOrdersTask, "run-import"),
+            (OttoDefaults.SendShipmentsTask, "run-shipments"),
+            (OttoDefaults.UploadProductsTask, "run-products"),
+            (OttoDefaults.SyncPriceQuantityTask, "run-pricequantity")
         };
 
         foreach (var (task, runButtonName) in taskDefinitions)

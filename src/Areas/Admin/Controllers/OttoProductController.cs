@@ -110,7 +110,7 @@ public class OttoProductController : BaseAdminController
         model.AvailableStatuses.Insert(0, new SelectListItem(allText, "0"));
         await _baseAdminModelFactory.PrepareCategoriesAsync(model.AvailableCategories);
 
-        return View("~/Plugins/ZENDATRA.Marketplace.Otto/Areas/Admin/Views/OttoProduct/Index.cshtml", model);
+        return View("~/Plugins/Marketplace.Otto/Areas/Admin/Views/OttoProduct/Index.cshtml", model);
     }
 
     [HttpPost, CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
@@ -204,7 +204,7 @@ public class OttoProductController : BaseAdminController
 
         await _baseAdminModelFactory.PrepareCategoriesAsync(model.AvailableCategories);
 
-        return View("~/Plugins/ZENDATRA.Marketplace.Otto/Areas/Admin/Views/OttoProduct/AddProductPopup.cshtml", model);
+        return View("~/Plugins/Marketplace.Otto/Areas/Admin/Views/OttoProduct/AddProductPopup.cshtml", model);
     }
 
     [HttpPost, CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
@@ -259,7 +259,7 @@ public class OttoProductController : BaseAdminController
 
         await _baseAdminModelFactory.PrepareCategoriesAsync(model2.AvailableCategories);
 
-        return View("~/Plugins/ZENDATRA.Marketplace.Otto/Areas/Admin/Views/OttoProduct/AddProductPopup.cshtml", model2);
+        return View("~/Plugins/Marketplace.Otto/Areas/Admin/Views/OttoProduct/AddProductPopup.cshtml", model2);
     }
 
     [HttpPost, CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]

@@ -34,7 +34,7 @@ public record ScheduleTaskInfoModel : BaseNopModel
     public DateTime? LastSuccess { get; set; }
 
     /// <summary>
-    /// Підпис кнопки «Запустити зараз».
+    /// Ім'я кнопки «Запустити зараз» (значення форми, що вибирає дію запуску).
     /// </summary>
     public string? RunButtonName { get; set; }
 }

@@ -50,7 +50,7 @@ public class AccountValidator : BaseNopValidator<AccountModel>
             .When(model => !model.HasClientSecret);
 
         RuleFor(model => model.Scopes)
-            .Matches("^\\s*$")
+            .Matches("^\\s*[\\w:.-]+(\\s+[\\w:.-]+)*\\s*$")
             .WithMessageAwait(localizationService.GetResourceAsync("Admin.Plugins.ZENDATRA.Otto.Fields.Scopes.Unsupported"))
             .When(model => !string.IsNullOrWhiteSpace(model.Scopes));
 

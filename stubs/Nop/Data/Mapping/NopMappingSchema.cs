@@ -91,6 +91,8 @@ public static partial class NopMappingSchema
     private static MappingSchema Build(IList<Type> entityTypes)
     {
         var builder = new FluentMappingBuilder(new MappingSchema("NopStandIn" + entityTypes.Count));
+        //dates are stored as UTC; read back with Kind Utc (one conversion for DateTime and DateTime?, so the two compare in SQL)
+        builder.MappingSchema.SetConvertExpression<DateTime, DateTime>(value => DateTime.SpecifyKind(value, DateTimeKind.Utc));
         foreach (var entityType in entityTypes)
             Map(builder, entityType);
 
@@ -113,10 +115,6 @@ public static partial class NopMappingSchema
                 IsIdentity = isId,
                 CanBeNull = !isId && IsNullable(property.PropertyType)
             });
-
-            //dates are stored as UTC; read back with Kind Utc
-            if (property.PropertyType == typeof(DateTime) || property.PropertyType == typeof(DateTime?))
-                builder.HasAttribute(property, new ValueConverterAttribute { ValueConverter = UtcDateTimeConverter.For(property.PropertyType) });
         }
 
         //the rest (enum wrappers, navigation and list properties) are not columns
@@ -188,24 +186,6 @@ public static partial class NopMappingSchema
         }
 
         return propertyName;
-    }
-
-    #endregion
-
-    #region Nested classes
-
-    /// <summary>
-    /// Gives dates read from the database the Kind Utc
-    /// </summary>
-    private static class UtcDateTimeConverter
-    {
-        private static readonly IValueConverter _dateTime = new ValueConverter<DateTime, DateTime>(
-            value => value, value => DateTime.SpecifyKind(value, DateTimeKind.Utc), false);
-
-        private static readonly IValueConverter _nullableDateTime = new ValueConverter<DateTime?, DateTime?>(
-            value => value, value => value == null ? null : DateTime.SpecifyKind(value.Value, DateTimeKind.Utc), true);
-
-        public static IValueConverter For(Type type) => type == typeof(DateTime) ? _dateTime : _nullableDateTime;
     }
 
     #endregion
