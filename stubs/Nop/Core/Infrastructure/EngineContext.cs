@@ -12,6 +12,9 @@ public partial class EngineContext
 {
     private static readonly AsyncLocal<IServiceProvider> _scope = new();
 
+    //the accessor keeps the current request in a flow-local value, whichever host started the request
+    private static readonly HttpContextAccessor _httpContextAccessor = new();
+
     /// <summary>Gets the engine</summary>
     public static EngineContext Current { get; } = new();
 
@@ -28,8 +31,7 @@ public partial class EngineContext
     /// <summary>Resolves a service from the current request, the ambient scope or the root</summary>
     public T Resolve<T>() where T : class
     {
-        var provider = ServiceProvider?.GetService<IHttpContextAccessor>()?.HttpContext?.RequestServices
-            ?? AmbientScope ?? ServiceProvider;
+        var provider = _httpContextAccessor.HttpContext?.RequestServices ?? AmbientScope ?? ServiceProvider;
 
         return provider.GetRequiredService<T>();
     }
