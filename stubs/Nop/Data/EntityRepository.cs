@@ -54,6 +54,18 @@ public partial class EntityRepository<TEntity> : IRepository<TEntity> where TEnt
         return query.Where(notDeleted);
     }
 
+    /// <summary>Deletes the entity's row, or only sets Deleted where the entity has it (soft delete)</summary>
+    protected virtual async Task RemoveAsync(TEntity entity)
+    {
+        if (_deletedProperty != null)
+        {
+            _deletedProperty.SetValue(entity, true);
+            await _dataConnection.UpdateAsync(entity);
+        }
+        else
+            await _dataConnection.DeleteAsync(entity);
+    }
+
     /// <summary>Publishes an event when an event publisher is registered</summary>
     protected virtual async Task PublishAsync<TEvent>(TEvent @event)
     {
@@ -167,13 +179,7 @@ public partial class EntityRepository<TEntity> : IRepository<TEntity> where TEnt
     {
         ArgumentNullException.ThrowIfNull(entity);
 
-        if (_deletedProperty != null)
-        {
-            _deletedProperty.SetValue(entity, true);
-            await _dataConnection.UpdateAsync(entity);
-        }
-        else
-            await _dataConnection.DeleteAsync(entity);
+        await RemoveAsync(entity);
 
         if (publishEvent)
             await PublishAsync(new EntityDeletedEvent<TEntity>(entity));
@@ -187,15 +193,7 @@ public partial class EntityRepository<TEntity> : IRepository<TEntity> where TEnt
         await using (var transaction = await _dataConnection.BeginTransactionAsync())
         {
             foreach (var entity in entities)
-            {
-                if (_deletedProperty != null)
-                {
-                    _deletedProperty.SetValue(entity, true);
-                    await _dataConnection.UpdateAsync(entity);
-                }
-                else
-                    await _dataConnection.DeleteAsync(entity);
-            }
+                await RemoveAsync(entity);
 
             await transaction.CommitAsync();
         }

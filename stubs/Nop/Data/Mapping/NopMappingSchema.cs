@@ -19,6 +19,8 @@ public static partial class NopMappingSchema
     private static readonly HashSet<Assembly> _scannedAssemblies = new();
     private static readonly List<Type> _entityTypes = new();
     private static MappingSchema _mappingSchema;
+    private static IList<INameCompatibility> _nameCompatibilities;
+    private static int _nameCompatibilityAssemblyCount;
     private static readonly Type[] _columnTypes =
     [
         typeof(string), typeof(bool), typeof(byte), typeof(short), typeof(int), typeof(long), typeof(float), typeof(double),
@@ -65,13 +67,23 @@ public static partial class NopMappingSchema
     /// <summary>Gets the name compatibility classes of the loaded assemblies</summary>
     private static IList<INameCompatibility> GetNameCompatibilities()
     {
-        return AppDomain.CurrentDomain.GetAssemblies()
-            .Where(assembly => !assembly.IsDynamic)
-            .SelectMany(GetLoadableTypes)
-            .Where(type => type.IsClass && !type.IsAbstract && typeof(INameCompatibility).IsAssignableFrom(type)
-                && type.GetConstructor(Type.EmptyTypes) != null)
-            .Select(type => (INameCompatibility)Activator.CreateInstance(type))
-            .ToList();
+        //scanned again only when more assemblies are loaded, not for every table and column name
+        var assemblies = AppDomain.CurrentDomain.GetAssemblies().Where(assembly => !assembly.IsDynamic).ToList();
+        lock (_lock)
+        {
+            if (_nameCompatibilities == null || assemblies.Count != _nameCompatibilityAssemblyCount)
+            {
+                _nameCompatibilities = assemblies
+                    .SelectMany(GetLoadableTypes)
+                    .Where(type => type.IsClass && !type.IsAbstract && typeof(INameCompatibility).IsAssignableFrom(type)
+                        && type.GetConstructor(Type.EmptyTypes) != null)
+                    .Select(type => (INameCompatibility)Activator.CreateInstance(type))
+                    .ToList();
+                _nameCompatibilityAssemblyCount = assemblies.Count;
+            }
+
+            return _nameCompatibilities;
+        }
     }
 
     /// <summary>Gets the types of an assembly that can be loaded</summary>
@@ -106,7 +118,8 @@ public static partial class NopMappingSchema
     {
         builder.HasAttribute(entityType, new TableAttribute(GetTableName(entityType)) { IsColumnAttributeRequired = true });
 
-        foreach (var property in GetColumnProperties(entityType))
+        var columns = GetColumnProperties(entityType);
+        foreach (var property in columns)
         {
             var isId = property.Name == nameof(BaseEntity.Id);
             builder.HasAttribute(property, new ColumnAttribute(GetColumnName(entityType, property.Name))
@@ -118,7 +131,6 @@ public static partial class NopMappingSchema
         }
 
         //the rest (enum wrappers, navigation and list properties) are not columns
-        var columns = GetColumnProperties(entityType);
         foreach (var property in entityType.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(property => !columns.Contains(property)))
             builder.HasAttribute(property, new NotColumnAttribute());
     }
