@@ -189,12 +189,8 @@ public class AdminPagesTests : IClassFixture<ShopFixture>
 
         var page = await _shop.Client.GetStringAsync($"/Admin/OttoCategoryMap/List?accountId={account.Id}");
         Assert.Contains($"<option selected=\"selected\" value=\"{account.Id}\">", page);
-        var token = ("__RequestVerificationToken", ReadForm(page, "search-form").Single(field => field.Key == "__RequestVerificationToken").Value);
 
-        var saved = await _shop.Client.PostAsync("/Admin/OttoCategoryMap/Save", new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            [token.Item1] = token.Value, ["accountId"] = account.Id.ToString(), ["categoryId"] = category.Id.ToString(), ["ottoCategory"] = "T-Shirts"
-        }));
+        var saved = await _shop.PostAsync("/Admin/OttoCategoryMap/Save", ("accountId", account.Id), ("categoryId", category.Id), ("ottoCategory", "T-Shirts"));
         Assert.Contains("\"success\":true", await saved.Content.ReadAsStringAsync());
 
         var rows = await PostFormAsync(page, "search-form", null, ("MappedOnly", "true"));

@@ -1,6 +1,5 @@
 using System.Net.Http.Json;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using MelveVo.Plugin.Marketplace.Otto.Api;
 using MelveVo.Plugin.Marketplace.Otto.Domain;
 using MelveVo.Plugin.Marketplace.Otto.Services;
@@ -32,15 +31,8 @@ public class ConnectionAndCatalogTests : IClassFixture<ShopFixture>
         return account;
     });
 
-    /// <summary>Posts a form with the antiforgery token of the account page, as the admin pages do</summary>
-    private async Task<HttpResponseMessage> PostAsync(string action, params (string Name, object Value)[] values)
-    {
-        var page = await _shop.Client.GetStringAsync("/Admin/OttoAccount/Create");
-        var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-        var form = values.Select(value => new KeyValuePair<string, string>(value.Name, value.Value.ToString()))
-            .Append(new("__RequestVerificationToken", token));
-        return await _shop.Client.PostAsync(action, new FormUrlEncodedContent(form));
-    }
+    private Task<HttpResponseMessage> PostAsync(string action, params (string Name, object Value)[] values)
+        => _shop.PostAsync(action, values);
 
     private async Task<JsonElement> PostJsonAsync(string action, params (string Name, object Value)[] values)
         => await (await PostAsync(action, values)).Content.ReadFromJsonAsync<JsonElement>();

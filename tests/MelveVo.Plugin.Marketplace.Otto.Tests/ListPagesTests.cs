@@ -1,5 +1,4 @@
 using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 using MelveVo.Plugin.Marketplace.Otto.Domain;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core;
@@ -17,31 +16,16 @@ namespace MelveVo.Plugin.Marketplace.Otto.Tests;
 public class ListPagesTests : IClassFixture<ShopFixture>
 {
     private readonly ShopFixture _shop;
-    private string _token;
-
     public ListPagesTests(ShopFixture shop) => _shop = shop;
 
     #region Utilities
 
-    /// <summary>Gets a page and keeps its antiforgery token</summary>
-    private async Task<string> GetAsync(string url)
-    {
-        var page = await _shop.Client.GetStringAsync(url);
-        var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"");
-        if (token.Success)
-            _token = token.Groups[1].Value;
-
-        return page;
-    }
+    private Task<string> GetAsync(string url) => _shop.Client.GetStringAsync(url);
 
     /// <summary>Posts fields with the antiforgery token, as the page's form or script does</summary>
     private async Task<string> PostAsync(string url, params (string Name, object Value)[] fields)
     {
-        if (_token == null)
-            await GetAsync("/Admin/OttoLog/List");
-        var content = new FormUrlEncodedContent(fields.Select(field => new KeyValuePair<string, string>(field.Name, field.Value?.ToString()))
-            .Append(new("__RequestVerificationToken", _token)));
-        var response = await _shop.Client.PostAsync(url, content);
+        var response = await _shop.PostAsync(url, fields);
         response.EnsureSuccessStatusCode();
 
         return await response.Content.ReadAsStringAsync();

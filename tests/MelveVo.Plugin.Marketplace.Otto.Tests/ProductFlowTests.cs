@@ -276,8 +276,6 @@ public class ProductFlowTests : IClassFixture<ShopFixture>
         });
         Assert.Equal(OttoProductStatus.Online, status);
 
-        var page = await _shop.Client.GetStringAsync("/Admin/System/Tasks");
-        var token = System.Text.RegularExpressions.Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
         var tasks = await _shop.InScopeAsync(async services => (await Get<IRepository<ScheduleTask>>(services).GetAllAsync()).ToList());
 
         await _shop.InScopeAsync<object>(async services =>
@@ -294,8 +292,7 @@ public class ProductFlowTests : IClassFixture<ShopFixture>
             foreach (var type in new[] { typeof(UploadProductsTask), typeof(SyncPriceQuantityTask) })
             {
                 var task = tasks.Single(task => task.Type.StartsWith(type.FullName));
-                var response = await _shop.Client.PostAsync($"/Admin/System/RunTask/{task.Id}",
-                    new FormUrlEncodedContent(new Dictionary<string, string> { ["__RequestVerificationToken"] = token }));
+                var response = await _shop.PostAsync($"/Admin/System/RunTask/{task.Id}");
                 Assert.True(response.IsSuccessStatusCode);
             }
 

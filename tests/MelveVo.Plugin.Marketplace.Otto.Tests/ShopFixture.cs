@@ -1,4 +1,5 @@
 extern alias OttoMarketStub;
+using System.Text.RegularExpressions;
 using MelveVo.Plugin.Marketplace.Otto.Services;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -37,6 +38,19 @@ public class ShopFixture : IDisposable
 
     /// <summary>Gets a browser-like client of the host's admin</summary>
     public HttpClient Client { get; }
+
+    /// <summary>
+    /// Posts fields with the antiforgery token, as the admin pages' forms and scripts do
+    /// </summary>
+    public async Task<HttpResponseMessage> PostAsync(string url, params (string Name, object Value)[] fields)
+    {
+        var page = await Client.GetStringAsync("/Admin");
+        var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        var form = fields.Select(field => new KeyValuePair<string, string>(field.Name, field.Value?.ToString()))
+            .Append(new("__RequestVerificationToken", token));
+
+        return await Client.PostAsync(url, new FormUrlEncodedContent(form));
+    }
 
     /// <summary>
     /// Runs code in a service scope of the host, as a request or a task would
