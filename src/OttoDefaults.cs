@@ -630,17 +630,17 @@ public class OttoDefaults
     /// <summary>
     /// The generic attribute key for the Otto shipment ID
     /// </summary>
-    public static string ShipmentIdAttribute => "Shipment.ID";
+    public static string ShipmentIdAttribute => $"{GenericAttributePrefix}.Shipment.ID";
 
     /// <summary>
     /// The generic attribute key for the flag that the shipment has been sent to OTTO
     /// </summary>
-    public static string ShipmentSentAttribute => "Shipment.Sent";
+    public static string ShipmentSentAttribute => $"{GenericAttributePrefix}.Shipment.Sent";
 
     /// <summary>
     /// The generic attribute key for the return tracking number
     /// </summary>
-    public static string ReturnTrackingNumberAttribute => "Return.TrackingNumber";
+    public static string ReturnTrackingNumberAttribute => $"{GenericAttributePrefix}.Return.TrackingNumber";
 
     #endregion
 

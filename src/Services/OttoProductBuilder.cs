@@ -284,9 +284,12 @@ public class OttoProductBuilder
     /// <returns>Processing time</returns>
     public static string GetProcessingTime(OttoAccount account)
     {
-        return string.IsNullOrWhiteSpace(account.ProcessingTime)
-            ? OttoDefaults.DefaultProcessingTime
-            : account.ProcessingTime.Trim().ToUpperInvariant();
+        if (string.IsNullOrWhiteSpace(account.ProcessingTime))
+            return OttoDefaults.DefaultProcessingTime;
+
+        //a bare number of days goes out as an ISO 8601 duration
+        var processingTime = account.ProcessingTime.Trim().ToUpperInvariant();
+        return int.TryParse(processingTime, out var days) ? $"P{days}D" : processingTime;
     }
 
     /// <summary>

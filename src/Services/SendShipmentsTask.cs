@@ -34,10 +34,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                 return;
             try
             {
-                //the run reports the licence refusal and failed accounts in its result: log them
-                var result = await _ottoManager.SendShipmentsAsync();
-                foreach (var error in result.Errors)
-                    await _logger.ErrorAsync(OttoDefaults.SystemName + " - " + error);
+                await _ottoManager.SendShipmentsAsync();
             }
             catch (Exception exception)
             {

@@ -82,7 +82,7 @@ public class OttoOrderController : BaseAdminController
         model.AvailableImportStatuses.Insert(0, new SelectListItem(all, "0"));
 
         model.AvailableShipmentStatuses = (await OttoShipmentStatus.Pending.ToSelectListAsync(false))
-            .Where(item => item.Value != ((int)OttoShipmentStatus.Pending).ToString())
+            .Where(item => item.Value != ((int)OttoShipmentStatus.None).ToString())
             .Select(item => new SelectListItem(item.Text, item.Value)).ToList();
         model.AvailableShipmentStatuses.Insert(0, new SelectListItem(all, "0"));
 
