@@ -178,14 +178,14 @@ public enum OttoShipmentStatus
 /// </summary>
 public enum OttoOrderImportStatus
 {
-    /// <summary>Not imported (e.g. a product was not found)</summary>
-    NotImported = 10,
-
     /// <summary>Imported as a shop order</summary>
     Imported = 20,
 
     /// <summary>Skipped on purpose</summary>
     Skipped = 30,
+
+    /// <summary>Not imported, e.g. a product was not found (the same state as <see cref="Skipped"/>)</summary>
+    NotImported = Skipped,
 
     /// <summary>The import failed</summary>
     Failed = 40

@@ -72,14 +72,6 @@ public partial class OttoManager
     {
         var result = new OttoRunResult();
 
-        //a refused licence changes no row
-        var license = await CheckLicenseAsync();
-        if (!string.IsNullOrEmpty(license))
-        {
-            result.Errors.Add(license);
-            return result;
-        }
-
         // Picked rows get a fresh attempt budget (a manual send is an
         // operator decision).
         var rows = (await _ottoProductService.GetOttoProductsByIdsAsync(rowIds))
@@ -99,6 +91,13 @@ public partial class OttoManager
         if (rows.Count > OttoDefaults.MaxRowsPerAdminRequest)
         {
             result.Skipped = rows.Count;
+            return result;
+        }
+
+        var license = await CheckLicenseAsync();
+        if (!string.IsNullOrEmpty(license))
+        {
+            result.Errors.Add(license);
             return result;
         }
 

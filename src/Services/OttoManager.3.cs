@@ -28,7 +28,7 @@ public partial class OttoManager
         {
             var (foundProduct, combination) = await ResolveProductAsync(group.First(), account);
             if (foundProduct is null)
-                return await SaveOrderRecordAsync(account, record, partnerOrder, OttoOrderImportStatus.Skipped, 0,
+                return await SaveOrderRecordAsync(account, record, partnerOrder, OttoOrderImportStatus.NotImported, 0,
                     OttoShipmentStatus.Sent, $"The product with SKU {group.Key} NOT found.\tEAN: {group.First().Product?.Ean}.");
 
             lines.Add((group.ToList(), foundProduct, combination));
