@@ -30,7 +30,6 @@ public static class InstallLocaleResources
         [OttoDefaults.ResourcePrefix + "Menu.Account"] = "Account",
         [OttoDefaults.ResourcePrefix + "Menu.Mappings"] = "Category mapping",
         [OttoDefaults.ResourcePrefix + "Menu.Logs"] = "Log",
-        [OttoDefaults.ResourcePrefix + "Menu.EmailTest"] = "E-mail test",
 
         // Settings page validation (ConfigurationValidator)
         [OttoDefaults.ResourcePrefix + "Config.LogRetentionDays.Invalid"] = "The log retention period must be 0 days or more.",

@@ -48,7 +48,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Areas.Admin.Models
         public string OttoShipmentId { get; set; }
 
         /// <summary>
-        /// The stored send time (round-trip format), empty when the parcel was skipped, null when not sent
+        /// The stored send time (round-trip format), "skipped" when the parcel was skipped, null when not sent
         /// </summary>
         public string SentToOtto { get; set; }
 

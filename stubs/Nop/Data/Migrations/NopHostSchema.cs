@@ -48,11 +48,6 @@ public static partial class NopHostSchema
 
         public override void Down()
         {
-            foreach (var type in HostEntityTypes)
-            {
-                if (Schema.Table(NopMappingSchema.GetTableName(type)).Exists())
-                    Delete.Table(NopMappingSchema.GetTableName(type));
-            }
         }
     }
 }
