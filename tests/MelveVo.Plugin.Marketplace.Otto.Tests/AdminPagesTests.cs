@@ -208,6 +208,13 @@ public class AdminPagesTests : IClassFixture<ShopFixture>
             Assert.Equal(HttpStatusCode.OK, (await _shop.Client.GetAsync(link)).StatusCode);
     }
 
+    [Fact]
+    public async Task SystemWarningsPageShowsTheLicenceWarning()
+    {
+        var refusal = await InScopeAsync(services => services.GetRequiredService<TestDataPlugin>().GetMessageAboutLicenceAsync());
+        Assert.Contains($" : {refusal}</li>", await _shop.Client.GetStringAsync("/Admin/System/Warnings"));
+    }
+
     [Theory]
     [InlineData(null, null, null)]
     [InlineData(nameof(ConfigurationModel.LogRetentionDays), -1, "Config.LogRetentionDays.Invalid")]

@@ -1,6 +1,9 @@
 using LinqToDB.Data;
+using Nop.Core.Domain.Common;
 using Nop.Core.Domain.ScheduleTasks;
+using Nop.Core.Domain.Shipping;
 using Nop.Data;
+using Nop.Services.Common;
 using Nop.Services.Configuration;
 using Nop.Services.Localization;
 using Microsoft.Extensions.DependencyInjection;
@@ -38,5 +41,30 @@ public class InstallTests : IClassFixture<ShopFixture>
             Assert.NotEqual("Enums.MelveVo.Plugin.Marketplace.Otto.Domain.ListingMode.Automatic", text);
             return null;
         });
+    }
+}
+
+public class UninstallTests : IClassFixture<ShopFixture>
+{
+    private readonly ShopFixture _shop;
+
+    public UninstallTests(ShopFixture shop) => _shop = shop;
+
+    [Fact]
+    public async Task UninstallRemovesTheShipmentAttributes()
+    {
+        await _shop.InScopeAsync<object>(async services =>
+        {
+            var shipment = new Shipment { OrderId = 1, CreatedOnUtc = DateTime.UtcNow };
+            await services.GetRequiredService<IRepository<Shipment>>().InsertAsync(shipment);
+            foreach (var key in new[] { OttoDefaults.ShipmentIdAttribute, OttoDefaults.ShipmentSentAttribute, OttoDefaults.ReturnTrackingNumberAttribute })
+                await services.GetRequiredService<IGenericAttributeService>().SaveAttributeAsync(shipment, key, "1");
+            return null;
+        });
+
+        (await _shop.PostAsync("/Admin/Home/Uninstall")).EnsureSuccessStatusCode();
+
+        Assert.Empty(await _shop.InScopeAsync(async services => (await services.GetRequiredService<IRepository<GenericAttribute>>().GetAllAsync())
+            .Where(attribute => attribute.KeyGroup == nameof(Shipment)).ToList()));
     }
 }

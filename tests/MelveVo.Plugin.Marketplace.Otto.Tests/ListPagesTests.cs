@@ -1,4 +1,5 @@
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using MelveVo.Plugin.Marketplace.Otto.Domain;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core;
@@ -187,6 +188,16 @@ public class ListPagesTests : IClassFixture<ShopFixture>
 
         Assert.True((bool)(await PostJsonAsync("/Admin/OttoOrder/RetryImportSelected", ("selectedIds", failed.Id)))["success"]);
         Assert.Null(await ReloadAsync(failed));
+    }
+
+    [Fact]
+    public async Task OrderListShipmentFilterOffersWaitingOrdersAndNoSecondZero()
+    {
+        var select = Regex.Match(await GetAsync("/Admin/OttoOrder/List"), "<select[^>]*ShipmentStatusId.*?</select>", RegexOptions.Singleline).Value;
+        var values = Regex.Matches(select, "value=\"(\\d+)\"").Select(match => match.Groups[1].Value).ToList();
+
+        Assert.Contains(((int)OttoShipmentStatus.Pending).ToString(), values);
+        Assert.Single(values, "0");
     }
 
     [Fact]

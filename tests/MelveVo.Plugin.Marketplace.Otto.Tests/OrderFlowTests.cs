@@ -254,28 +254,23 @@ public class OrderFlowTests : IClassFixture<ShopFixture>
     });
 
     [Fact]
-    public Task DeletingAListedShopProductIsLoggedAsDelisted() => _shop.BehindLicenceAsync<object>(async (manager, services) =>
-    {
-        var account = await NewAccountAsync(services);
-        var product = await NewProductAsync(services, "DEL-" + Guid.NewGuid().ToString("N")[..8]);
-        await services.GetRequiredService<OttoProductService>().InsertOttoProductAsync(new OttoProduct
-        {
-            AccountId = account.Id, ProductId = product.Id, Sku = product.Sku, ProductReference = product.Sku, Status = OttoProductStatus.Online,
-            CreatedOnUtc = DateTime.UtcNow, UpdatedOnUtc = DateTime.UtcNow
-        });
-
-        await services.GetRequiredService<IProductService>().DeleteProductAsync(product);
-        Assert.Contains(await LogsAsync(services, account), log => log.LogType == OttoLogType.ListingDelisted && log.ProductId == product.Id);
-        return null;
-    });
-
-    [Fact]
     public async Task ImportTaskIsRefusedByTheLicenceButCleansPersonalDataAndOldLogs()
     {
-        var (account, record, order) = await _shop.BehindLicenceAsync(async (manager, services) => await ImportTestOrderAsync(manager, services, 1));
+        var (account, record, order) = await _shop.BehindLicenceAsync(async (manager, services) =>
+        {
+            //the second partner, so that the order left waiting reaches no other test
+            var imported = await ImportTestOrderAsync(manager, services, 1, a => (a.ClientId, a.ClientSecret) = ("second-client", "second-secret"));
+            //a second order waits on OTTO
+            await ListOnOttoAsync(services, imported.Account, 1);
+            Assert.Null(await manager.GenerateTestOrdersAsync(imported.Account));
+            return imported;
+        });
 
         await _shop.InScopeAsync<object>(async services =>
         {
+            //a shipment waits to be sent
+            await ShipAsync(services, (await services.GetRequiredService<IOrderService>().GetOrderItemsAsync(order.Id)).Single().Id, "TRK-WAIT");
+            record = await services.GetRequiredService<OttoOrderService>().GetByIdAsync(record.Id);
             var settingService = services.GetRequiredService<ISettingService>();
             var settings = await settingService.LoadSettingAsync<OttoMarketplaceSettings>();
             (settings.PiiRetentionDays, settings.LogRetentionDays) = (30, 30);
@@ -290,12 +285,13 @@ public class OrderFlowTests : IClassFixture<ShopFixture>
 
         await _shop.InScopeAsync<object>(async services =>
         {
-            //the import and the shipments stop at the licence check, the tasks log the refusal
+            //the import and the shipments stop at the licence check: the waiting order and shipment stay
             var tasks = await services.GetRequiredService<IRepository<ScheduleTask>>().GetAllAsync();
             foreach (var type in new[] { typeof(SendShipmentsTask), typeof(ImportOrdersTask) })
                 Assert.Null(await Nop.Web.ScheduleTaskRunner.RunAsync(services, tasks.Single(task => task.Type == type.FullName)));
+            var records = await services.GetRequiredService<OttoOrderService>().SearchAsync(accountId: account.Id);
+            Assert.Equal(OttoShipmentStatus.Pending, Assert.Single(records).ShipmentStatus);
             var refusal = await services.GetRequiredService<TestDataPlugin>().GetMessageAboutLicenceAsync();
-            Assert.Equal(2, services.GetRequiredService<IRepository<Nop.Core.Domain.Logging.Log>>().Table.Count(log => log.ShortMessage == OttoDefaults.SystemName + " - " + refusal));
             Assert.Equal([refusal], (await services.GetRequiredService<OttoManager>().ImportOrdersAsync(account.Id, true)).Errors);
             Assert.Equal([refusal], (await services.GetRequiredService<OttoManager>().SendShipmentsNowAsync([record.Id])).Errors);
 

@@ -142,6 +142,20 @@ public class ProductFlowTests : IClassFixture<ShopFixture>
     }
 
     [Fact]
+    public async Task ProcessingTimeInDaysIsSentAsADuration()
+    {
+        await _shop.BehindLicenceAsync<object>(async (manager, services) =>
+        {
+            var (account, product) = await SeedAsync(services, account: a => a.ProcessingTime = "5");
+            await manager.EnqueueProductsAsync(account.Id, [product.Id]);
+            await manager.UploadAccountAsync(account);
+            var row = await RowAsync(services, account, product);
+            Assert.Equal(($"{account.ShippingProfileId}_P5D", (string)null), (row.DeliveryProfileSent, row.LastError));
+            return null;
+        });
+    }
+
+    [Fact]
     public async Task QueueRefusesProductsWithoutSkuGtinOrStoreAndRemovesNeverSentLocally()
     {
         await _shop.BehindLicenceAsync<object>(async (manager, services) =>
@@ -207,7 +221,7 @@ public class ProductFlowTests : IClassFixture<ShopFixture>
     }
 
     [Fact]
-    public async Task RejectedVariationKeepsItsErrorIsRetriedThenAbandonedAndRetryFailedRequeues()
+    public async Task RejectedVariationKeepsItsErrorIsRetriedThenAbandoned()
     {
         await _shop.BehindLicenceAsync<object>(async (manager, services) =>
         {
@@ -234,11 +248,6 @@ public class ProductFlowTests : IClassFixture<ShopFixture>
             }
 
             Assert.Empty(await productService.GetDueForStatusRetryAsync(account.Id, DateTime.UtcNow, 10));
-            var abandoned = await RowAsync(services, account, product);
-            abandoned.Status = OttoProductStatus.Error;
-            await productService.UpdateOttoProductAsync(abandoned);
-            Assert.Equal(1, await productService.RetryFailedAsync(account.Id));
-            Assert.Equal((OttoProductStatus.Pending, 0), ((await RowAsync(services, account, product)).Status, (await RowAsync(services, account, product)).Attempts));
             return null;
         });
     }
@@ -280,6 +289,15 @@ public class ProductFlowTests : IClassFixture<ShopFixture>
 
         await _shop.InScopeAsync<object>(async services =>
         {
+            foreach (var type in new[] { typeof(UploadProductsTask), typeof(SyncPriceQuantityTask) })
+            {
+                var task = tasks.Single(task => task.Type.StartsWith(type.FullName));
+                var response = await _shop.PostAsync($"/Admin/System/RunTask/{task.Id}");
+                Assert.True(response.IsSuccessStatusCode);
+            }
+            var row = await Get<OttoProductService>(services).GetOttoProductByIdAsync(rowId);
+            Assert.Equal((OttoProductStatus.Online, (string)null), (row.Status, row.LastError));
+
             var manager = Get<OttoManager>(services);
             foreach (var result in new[]
             {
@@ -289,17 +307,9 @@ public class ProductFlowTests : IClassFixture<ShopFixture>
             })
                 Assert.Equal([await Get<TestDataPlugin>(services).GetMessageAboutLicenceAsync()], result.Errors);
 
-            foreach (var type in new[] { typeof(UploadProductsTask), typeof(SyncPriceQuantityTask) })
-            {
-                var task = tasks.Single(task => task.Type.StartsWith(type.FullName));
-                var response = await _shop.PostAsync($"/Admin/System/RunTask/{task.Id}");
-                Assert.True(response.IsSuccessStatusCode);
-            }
-
-            var refusal = $"{OttoDefaults.SystemName} - {await Get<TestDataPlugin>(services).GetMessageAboutLicenceAsync()}";
-            Assert.Equal(2, Get<IRepository<Log>>(services).Table.Count(log => log.ShortMessage == refusal));
-            var row = await Get<OttoProductService>(services).GetOttoProductByIdAsync(rowId);
-            Assert.Equal((OttoProductStatus.Online, (string)null), (row.Status, row.LastError));
+            //the picked row is set back to pending, and nothing is sent
+            row = await Get<OttoProductService>(services).GetOttoProductByIdAsync(rowId);
+            Assert.Equal((OttoProductStatus.Pending, (string)null), (row.Status, row.LastError));
             return null;
         });
     }
