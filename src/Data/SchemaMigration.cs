@@ -86,22 +86,22 @@ public class SchemaMigration : Migration
     /// </summary>
     public override void Up()
     {
-        if (!Schema.Table(AccountTableName).Column("EANInt").Exists())
+        if (!Schema.Table(AccountTableName).Exists())
             Create.TableFor<OttoAccount>();
 
-        if (!Schema.Table(CategoryMapTableName).Column("EANInt").Exists())
+        if (!Schema.Table(CategoryMapTableName).Exists())
             Create.TableFor<OttoCategoryMap>();
 
-        if (!Schema.Table(ProductTableName).Column("EANInt").Exists())
+        if (!Schema.Table(ProductTableName).Exists())
             Create.TableFor<OttoProduct>();
 
-        if (!Schema.Table(OrderTableName).Column("EANInt").Exists())
+        if (!Schema.Table(OrderTableName).Exists())
             Create.TableFor<OttoOrder>();
 
-        if (!Schema.Table(OrderItemTableName).Column("EANInt").Exists())
+        if (!Schema.Table(OrderItemTableName).Exists())
             Create.TableFor<OttoOrderItem>();
 
-        if (!Schema.Table(LogTableName).Column("EANInt").Exists())
+        if (!Schema.Table(LogTableName).Exists())
             Create.TableFor<OttoLog>();
 
         // Indices

@@ -3,10 +3,14 @@ using Nop.Core.Domain.Common;
 using Nop.Core.Domain.ScheduleTasks;
 using Nop.Core.Domain.Shipping;
 using Nop.Data;
+using Nop.Data.Migrations;
 using Nop.Services.Common;
 using Nop.Services.Configuration;
 using Nop.Services.Localization;
 using Microsoft.Extensions.DependencyInjection;
+using MelveVo.Plugin.Marketplace.Otto.Domain;
+using MelveVo.Plugin.Marketplace.Otto.Services;
+using Nop.Web;
 
 namespace MelveVo.Plugin.Marketplace.Otto.Tests;
 
@@ -42,6 +46,20 @@ public class InstallTests : IClassFixture<ShopFixture>
             return null;
         });
     }
+
+    [Fact]
+    public Task ReinstallOverTablesLeftInPlaceKeepsThem() => _shop.InScopeAsync<object>(async services =>
+    {
+        //the host forgot the plug-in's migration, its tables and rows stay
+        var account = new OttoAccount { Name = "Kept", ClientId = "demo-client", CreatedOnUtc = DateTime.UtcNow, UpdatedOnUtc = DateTime.UtcNow };
+        await services.GetRequiredService<OttoAccountService>().InsertAccountAsync(account);
+        services.GetRequiredService<NopDataConnection>().Execute("delete from VersionInfo");
+
+        MigrationRunnerStandIn.MigrateUp(services.GetRequiredService<HostDatabase>().ConnectionString, HostStartup.PluginAssembly);
+
+        Assert.Equal("Kept", (await services.GetRequiredService<OttoAccountService>().GetAccountByIdAsync(account.Id)).Name);
+        return null;
+    });
 }
 
 public class UninstallTests : IClassFixture<ShopFixture>
@@ -51,7 +69,7 @@ public class UninstallTests : IClassFixture<ShopFixture>
     public UninstallTests(ShopFixture shop) => _shop = shop;
 
     [Fact]
-    public async Task UninstallRemovesTheShipmentAttributes()
+    public async Task UninstallDropsTheTablesAndRemovesTheShipmentAttributes()
     {
         await _shop.InScopeAsync<object>(async services =>
         {
@@ -63,6 +81,9 @@ public class UninstallTests : IClassFixture<ShopFixture>
         });
 
         (await _shop.PostAsync("/Admin/Home/Uninstall")).EnsureSuccessStatusCode();
+
+        Assert.Empty(await _shop.InScopeAsync(async services => services.GetRequiredService<NopDataConnection>()
+            .Query<string>("select name from sqlite_master where type = 'table' and name like 'ZENDATRA_OttoMarketplace_%'").ToList()));
 
         Assert.Empty(await _shop.InScopeAsync(async services => (await services.GetRequiredService<IRepository<GenericAttribute>>().GetAllAsync())
             .Where(attribute => attribute.KeyGroup == nameof(Shipment)).ToList()));
