@@ -291,26 +291,37 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         {
             var queued = 0;
 
-            foreach (var record in await _ottoOrderService.GetByIdsAsync(recordIds))
+            //the cursor is pushed back under the import lock, so a running import can't overwrite it
+            if (!await _orderRunLock.WaitAsync(OttoDefaults.ManualRunWait))
+                return queued;
+
+            try
             {
-                if (record.OrderId <= 0 && record.ImportStatus != OttoOrderImportStatus.Imported)
+                foreach (var record in await _ottoOrderService.GetByIdsAsync(recordIds))
                 {
-                    //push the account cursor back so the order is picked up again
-                    var account = await _accountService.GetAccountByIdAsync(record.AccountId);
-                    var orderModifiedUtc = record.LastModifiedUtc ?? record.OrderDateUtc;
-
-                    if (account?.LastOrdersSyncUtc is not null && orderModifiedUtc is not null &&
-                        orderModifiedUtc.Value < account.LastOrdersSyncUtc.Value - OttoDefaults.OrdersOverlap)
+                    if (record.OrderId <= 0 && record.ImportStatus != OttoOrderImportStatus.Imported)
                     {
-                        account.LastOrdersSyncUtc = orderModifiedUtc.Value + OttoDefaults.OrdersOverlap - TimeSpan.FromMinutes(1);
+                        //push the account cursor back so the order is picked up again
+                        var account = await _accountService.GetAccountByIdAsync(record.AccountId);
+                        var orderModifiedUtc = record.LastModifiedUtc ?? record.OrderDateUtc;
 
-                        await _accountService.UpdateAccountAsync(account);
+                        if (account?.LastOrdersSyncUtc is not null && orderModifiedUtc is not null &&
+                            orderModifiedUtc.Value < account.LastOrdersSyncUtc.Value - OttoDefaults.OrdersOverlap)
+                        {
+                            account.LastOrdersSyncUtc = orderModifiedUtc.Value + OttoDefaults.OrdersOverlap - TimeSpan.FromMinutes(1);
+
+                            await _accountService.UpdateAccountAsync(account);
+                        }
+
+                        await _ottoOrderService.DeleteAsync(record);
+
+                        queued++;
                     }
-
-                    await _ottoOrderService.DeleteAsync(record);
-
-                    queued++;
                 }
+            }
+            finally
+            {
+                _orderRunLock.Release();
             }
 
             return queued;
