@@ -417,15 +417,14 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
 
             // This query has no Deleted filter. A product that has any row on the account, even a
             // soft-deleted one, is treated as existing and is not proposed again.
-            var existingProductIds = await _ottoProductRepository.Table
+            var existingProductIds = _ottoProductRepository.Table
                 .Where(p => p.AccountId == account.Id && p.ProductId > 0)
                 .Select(p => p.ProductId)
-                .Distinct()
-                .ToListAsync();
+                .Distinct();
 
-            // The list of existing product ids is sent into the query as a Contains list. Distinct
-            // removes products that sit in several collected categories, and at most maxCount
-            // product ids are returned.
+            // The existing product ids stay a subquery of the statement, so their number meets no
+            // list limit. Distinct removes products that sit in several collected categories, and
+            // at most maxCount product ids are returned.
             var productIds = await _productCategoryRepository.Table
                 .Where(pc => categoryIds.Contains(pc.CategoryId) && !existingProductIds.Contains(pc.ProductId))
                 .OrderBy(pc => pc.Id)
