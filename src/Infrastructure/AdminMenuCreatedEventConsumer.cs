@@ -79,7 +79,7 @@ public class AdminMenuCreatedEventConsumer(ILocalizationService localizationServ
         pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Accounts", "Admin/OttoAccount/List", "Otto.Accounts"));
         pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Configuration", "Admin/OttoMarketplace/Configure", "Otto.Configuration"));
         pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Account", "Admin/OttoAccount/Create", "Otto.Account"));
-        pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Mappings", "Admin/OttoCategoryMap/List", "Otto.Account"));
+        pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Mappings", "Admin/OttoCategoryMap/List", "Otto.Mappings"));
         pluginParentMenuItem.ChildNodes.Add(await CreateMenuItemAsync("Menu.Logs", "Admin/OttoLog/List", "Otto.Logs"));
     }
 
