@@ -158,7 +158,7 @@ public partial class OttoManager
             {
                 if (multiStatus && !acceptedSkus.Contains(item.Product.Sku))
                 {
-                    var error = availabilityErrors.FirstOrDefault(text => text.Contains(item.Product.Sku, StringComparison.InvariantCultureIgnoreCase));
+                    var error = availabilityErrors.FirstOrDefault(text => OttoManager.NamesSku(text, item.Product.Sku));
                     if (error is not null)
                     {
                         failedProductIds.Add(item.Product.Id);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using MelveVo.Plugin.Marketplace.Otto.Api;
 using MelveVo.Plugin.Marketplace.Otto.Domain;
@@ -188,7 +189,7 @@ public partial class OttoManager
             var failed = 0;
             foreach (var row in chunk)
             {
-                var error = errors.FirstOrDefault(text => text.Contains(row.Sku, StringComparison.InvariantCultureIgnoreCase));
+                var error = errors.FirstOrDefault(text => NamesSku(text, row.Sku));
                 if (error != null)
                 {
                     failed++;
@@ -233,6 +234,14 @@ public partial class OttoManager
             .Where(text => !string.IsNullOrWhiteSpace(text))
             .ToList();
     }
+
+    /// <summary>
+    /// Gets whether an error text names the SKU itself, not only as a part of a longer SKU
+    /// </summary>
+    /// <param name="text">error text</param>
+    /// <param name="sku">SKU</param>
+    protected static bool NamesSku(string text, string sku)
+        => Regex.IsMatch(text, $@"(?<![\w-]){Regex.Escape(sku)}(?![\w-])", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
     /// <summary>
     /// Maps the otto.de marketplace status to the status of the mapping entity
