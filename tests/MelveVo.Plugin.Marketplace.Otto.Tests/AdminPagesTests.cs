@@ -237,7 +237,7 @@ public class AdminPagesTests : IClassFixture<ShopFixture>
     [InlineData(nameof(AccountModel.Scopes), "orders,products", "Admin.Plugins.ZENDATRA.Otto.Fields.Scopes.Unsupported")]
     [InlineData(nameof(AccountModel.ShippingProfileId), "profile-1", "Admin.Plugins.ZENDATRA.Otto.Fields.ShippingProfileId.Invalid")]
     [InlineData(nameof(AccountModel.ProcessingTime), "0", "Admin.Plugins.ZENDATRA.Otto.Fields.ProcessingTime.Invalid")]
-    [InlineData(nameof(AccountModel.ProductSafetyAddress), "Hauptstr. 1", "Admin.Plugins.ZENDATRA.Otto.Fields.ProductSafetyAddress.Required")]
+    [InlineData(nameof(AccountModel.ProductSafetyAddress), "Hauptstr. 1", "Admin.Plugins.ZENDATRA.Otto.Fields.ProductSafetyName.Required")]
     [InlineData(nameof(AccountModel.ProductSafetyEmail), "no-address", "Admin.Common.WrongEmail")]
     [InlineData(nameof(AccountModel.PriceMarkupPercent), -91, "Admin.Plugins.ZENDATRA.Otto.Fields.PriceMarkupPercent.Invalid")]
     [InlineData(nameof(AccountModel.QuantityReserve), -1, "Admin.Plugins.ZENDATRA.Otto.Fields.QuantityReserve.Invalid")]

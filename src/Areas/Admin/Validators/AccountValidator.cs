@@ -69,7 +69,7 @@ public class AccountValidator : BaseNopValidator<AccountModel>
 
         RuleFor(model => model.ProductSafetyName)
             .NotEmpty()
-            .WithMessageAwait(localizationService.GetResourceAsync("Admin.Plugins.ZENDATRA.Otto.Fields.ProductSafetyAddress.Required"))
+            .WithMessageAwait(localizationService.GetResourceAsync("Admin.Plugins.ZENDATRA.Otto.Fields.ProductSafetyName.Required"))
             .When(model => !string.IsNullOrWhiteSpace(model.ProductSafetyAddress));
 
         RuleFor(model => model.ProductSafetyEmail)
