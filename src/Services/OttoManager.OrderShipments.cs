@@ -223,7 +223,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
 
             var record = await _ottoOrderService.GetByOrderIdAsync(shipment.OrderId);
             if (record is null
-                || record.ShipmentStatus == default(OttoShipmentStatus)
+                || record.ShipmentStatus == OttoShipmentStatus.None
                 || record.ShipmentStatus == OttoShipmentStatus.Sent)
                 return;
 

@@ -193,12 +193,12 @@ public partial class OttoManager
                 if (error != null)
                 {
                     failed++;
-                    row.LastError = CommonHelper.EnsureMaximumLength("Delivery information: " + error, 4000);
+                    row.LastError = CommonHelper.EnsureMaximumLength(DeliveryInformationErrorPrefix + error, 4000);
                 }
                 else
                 {
                     row.DeliveryProfileSent = expectedProfile;
-                    if (row.LastError?.StartsWith("Delivery information: ", StringComparison.InvariantCulture) ?? false)
+                    if (row.LastError?.StartsWith(DeliveryInformationErrorPrefix, StringComparison.InvariantCulture) ?? false)
                         row.LastError = null;
                 }
             }

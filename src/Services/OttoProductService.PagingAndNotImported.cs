@@ -26,7 +26,7 @@ public partial class OttoProductService
 
     public async Task<IList<int>> GetNotImportedProductIdsAsync(OttoAccount account, int maxCount)
     {
-        var query = _productRepository.Table.Where(p => !p.Deleted && p.Published && p.VisibleIndividually && p.ProductTypeId == 5);
+        var query = _productRepository.Table.Where(p => !p.Deleted && p.Published && p.VisibleIndividually && p.ProductTypeId == (int)ProductType.SimpleProduct);
         var ottoQuery = _ottoProductRepository.Table.Where(o => o.AccountId == account.Id);
 
         query = account.ProductKey switch

@@ -46,8 +46,8 @@ public partial class OttoProductService
         return await _ottoProductRepository.Table
             .Where(cp =>
                 cp.AccountId == accountId &&
-                (cp.StatusId == 10
-                || cp.StatusId == 80 && (cp.NextAttemptOnUtc == null || cp.NextAttemptOnUtc <= utcNow)))
+                (cp.StatusId == (int)OttoProductStatus.Pending
+                || cp.StatusId == (int)OttoProductStatus.Error && (cp.NextAttemptOnUtc == null || cp.NextAttemptOnUtc <= utcNow)))
             .OrderBy(cp => cp.ProductId)
             .ThenBy(cp => cp.Id)
             .Take(maxCount)
@@ -67,7 +67,7 @@ public partial class OttoProductService
         return await _ottoProductRepository.Table
             .Where(cp =>
                 cp.AccountId == accountId &&
-                cp.StatusId == 30 &&
+                cp.StatusId == (int)OttoProductStatus.Accepted &&
                 cp.MarketplaceStatusUtc == null &&
                 (cp.LastStatusCheckUtc ?? cp.SubmittedOnUtc) < checkedBeforeUtc)
             .OrderBy(cp => cp.LastStatusCheckUtc)

@@ -107,12 +107,12 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         /// <summary>
         /// Status ids of the rows which are already (or still) present in OTTO
         /// </summary>
-        public static int[] GetListedStatusIds() => new[] { 30, 40, 50, 60 };
+        public static int[] GetListedStatusIds() => new[] { (int)OttoProductStatus.Accepted, (int)OttoProductStatus.Online, (int)OttoProductStatus.Restricted, (int)OttoProductStatus.Rejected };
 
         /// <summary>
         /// Status ids of the rows which OTTO treats as orderable
         /// </summary>
-        public static int[] GetSellableStatusIds() => new[] { 30, 40, 50 };
+        public static int[] GetSellableStatusIds() => new[] { (int)OttoProductStatus.Accepted, (int)OttoProductStatus.Online, (int)OttoProductStatus.Restricted };
 
         /// <summary>
         /// Gets an OTTO product row

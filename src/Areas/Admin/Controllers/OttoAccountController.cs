@@ -10,6 +10,7 @@ using Nop.Services;
 using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
+using Nop.Services.Security;
 using Nop.Services.Stores;
 using Nop.Web.Framework;
 using Nop.Web.Framework.Controllers;
@@ -234,7 +235,7 @@ public class OttoAccountController : BaseAdminController
 
     #region List
 
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public IActionResult List()
     {
         var searchModel = new AccountSearchModel();
@@ -244,7 +245,7 @@ public class OttoAccountController : BaseAdminController
     }
 
     [HttpPost]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> AccountList(AccountSearchModel searchModel)
     {
         var accounts = (await _accountService.GetAllAccountsAsync(false)).ToPagedList(searchModel);
@@ -287,7 +288,7 @@ public class OttoAccountController : BaseAdminController
 
     #region Create / Edit
 
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> Create()
     {
         var stores = await _storeService.GetAllStoresAsync();
@@ -324,7 +325,7 @@ public class OttoAccountController : BaseAdminController
     [HttpPost]
     [ParameterBasedOnFormName("save-continue", "continueEditing")]
     [FormValueRequired("save", "save-continue", "save-test")]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> Create(AccountModel model, bool continueEditing, IFormCollection form)
     {
         if (await _storeService.GetStoreByIdAsync(model.StoreId) is null)
@@ -356,7 +357,7 @@ public class OttoAccountController : BaseAdminController
             : RedirectToAction("List");
     }
 
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> Edit(int id)
     {
         var account = await _accountService.GetAccountByIdAsync(id);
@@ -371,7 +372,7 @@ public class OttoAccountController : BaseAdminController
     [HttpPost]
     [ParameterBasedOnFormName("save-continue", "continueEditing")]
     [FormValueRequired("save", "save-continue", "save-test")]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> Edit(AccountModel model, bool continueEditing, IFormCollection form)
     {
         var account = await _accountService.GetAccountByIdAsync(model.Id);
@@ -425,7 +426,7 @@ public class OttoAccountController : BaseAdminController
     }
 
     [HttpPost]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> TestConnection(AccountModel model)
     {
         var existingAccount = model.Id > 0 ? await _accountService.GetAccountByIdAsync(model.Id) : null;
@@ -450,7 +451,7 @@ public class OttoAccountController : BaseAdminController
     }
 
     [HttpPost]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> ShippingProfiles(int accountId)
     {
         var account = await _accountService.GetAccountByIdAsync(accountId);
@@ -482,7 +483,7 @@ public class OttoAccountController : BaseAdminController
     #region Test
 
     [HttpPost]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> GenerateTestOrders(int id)
     {
         var account = await _accountService.GetAccountByIdAsync(id);
@@ -503,7 +504,7 @@ public class OttoAccountController : BaseAdminController
     #region Delete
 
     [HttpPost]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> Delete(int id)
     {
         var account = await _accountService.GetAccountByIdAsync(id);

@@ -12,6 +12,7 @@ using Nop.Services.Helpers;
 using Nop.Services.Localization;
 using Nop.Services.Messages;
 using Nop.Services.Orders;
+using Nop.Services.Security;
 using Nop.Services.Shipping;
 using Nop.Services.Stores;
 using Nop.Web.Framework.Models.Extensions;
@@ -65,7 +66,7 @@ public class OttoOrderController : BaseAdminController
 
     #region Methods
 
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> List()
     {
         var all = await _localizationService.GetResourceAsync("MelveVo.OttoMarketplace.Admin.Filter.AllFilter");
@@ -176,7 +177,7 @@ public class OttoOrderController : BaseAdminController
     }
 
     [HttpPost]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> SendShipments(int orderId)
     {
         var record = await _ottoOrderService.GetByOrderIdAsync(orderId);
@@ -193,7 +194,7 @@ public class OttoOrderController : BaseAdminController
     }
 
     [HttpPost]
-    [CheckPermission("Configuration.ManagePlugins")]
+    [CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
     public async Task<IActionResult> SaveReturnTracking(int shipmentId, string number)
     {
         var shipment = await _shipmentService.GetShipmentByIdAsync(shipmentId);
