@@ -154,7 +154,7 @@ public class OttoMarketplacePlugin : BasePlugin, IMiscPlugin, IWidgetPlugin
         await _genericAttributeRepository.DeleteAsync(attribute => attribute.Key.StartsWith(OttoDefaults.GenericAttributePrefix));
         _widgetSettings.ActiveWidgetSystemNames.Remove(OttoDefaults.SystemName);
         await _settingService.SaveSettingAsync(_widgetSettings);
-        await _settingService.DeleteSettingAsync<OttoMarketplaceSettings>(); ;
+        await _settingService.DeleteSettingAsync<OttoMarketplaceSettings>();
         foreach ((var name,var type,var seconds) in GetScheduleTasks())
         {
             var task = await _scheduleTaskService.GetTaskByTypeAsync(type);

@@ -60,8 +60,7 @@ public class OttoAccountService
     /// </summary>
     public virtual async Task<IList<OttoAccount>> GetAllAccountsAsync(bool activeOnly = false)
     {
-        var query = _accountRepository.Table;
-        var accounts = await query.OrderBy(a => a.DisplayOrder).ThenBy(a => a.Name).ThenBy(a => a.Id).ToListAsync();
+        var accounts = await _accountRepository.Table.OrderBy(a => a.DisplayOrder).ThenBy(a => a.Name).ThenBy(a => a.Id).ToListAsync();
 
         return activeOnly
             ? accounts.Where(account => account.Active && HasCredentials(account)).ToList()

@@ -160,7 +160,7 @@ public class OttoLogService
 
     #endregion
 
-    #region Properties
+    #region Fields
 
     protected readonly FNSLogger _zendatraLogger;
     protected readonly IRepository<OttoLog> _logRepository;

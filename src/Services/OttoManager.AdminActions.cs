@@ -202,8 +202,7 @@ public partial class OttoManager
             return result;
         }
 
-        var pending = await _ottoProductService.GetOttoProductsByIdsAsync(rowIds);
-        var rows = pending
+        var rows = (await _ottoProductService.GetOttoProductsByIdsAsync(rowIds))
             .Where(row => row.Status != OttoProductStatus.Removed || (!string.IsNullOrEmpty(row.LastError) && string.IsNullOrEmpty(row.ProcessId)))
             .Take(OttoDefaults.MaxRowsPerAdminRequest * 2)
             .ToList();

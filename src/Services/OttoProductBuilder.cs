@@ -779,12 +779,11 @@ public class OttoProductBuilder
             result.Warnings.Add(price.Warning);
 
         //product description
-        var productDescriptionValue = new ProductDescription
+        var productDescription = new ProductDescription
         {
             Category = context.Category,
             BrandId = brandId
         };
-        var productDescription = productDescriptionValue;
 
         productDescription.ProductLine = Cut(await _localizationService.GetLocalizedAsync(product, item => item.Name, context.LanguageId), OttoDefaults.MaxProductLineLength);
 

@@ -425,15 +425,13 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             // The existing product ids stay a subquery of the statement, so their number meets no
             // list limit. Distinct removes products that sit in several collected categories, and
             // at most maxCount product ids are returned.
-            var productIds = await _productCategoryRepository.Table
+            return await _productCategoryRepository.Table
                 .Where(pc => categoryIds.Contains(pc.CategoryId) && !existingProductIds.Contains(pc.ProductId))
                 .OrderBy(pc => pc.Id)
                 .Select(pc => pc.ProductId)
                 .Distinct()
                 .Take(maxCount)
                 .ToListAsync();
-
-            return productIds;
         }
 
         #endregion

@@ -11,6 +11,7 @@ using Nop.Services.Security;
 using Nop.Services.Stores;
 using Nop.Web.Areas.Admin.Models.Catalog;
 using Nop.Web.Framework.Components;
+using Nop.Web.Framework.Infrastructure;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -68,13 +69,13 @@ public class OttoProductPanelViewComponent : NopViewComponent
 
     #region Methods
 
-    public async System.Threading.Tasks.Task<Microsoft.AspNetCore.Mvc.IViewComponentResult> InvokeAsync(string widgetZone, object additionalData)
+    public async Task<IViewComponentResult> InvokeAsync(string widgetZone, object additionalData)
     {
-        if (!widgetZone.Equals(Nop.Web.Framework.Infrastructure.AdminWidgetZones.ProductDetailsBlock) ||
+        if (!widgetZone.Equals(AdminWidgetZones.ProductDetailsBlock) ||
             additionalData is not ProductModel productModel || (productModel.Id == 0))
             return Content(string.Empty);
 
-        if (!await _permissionService.AuthorizeAsync(Plugin.Marketplace.Otto.OttoPermissionProvider.ManageOttoProducts))
+        if (!await _permissionService.AuthorizeAsync(OttoPermissionProvider.ManageOttoProducts))
             return Content(string.Empty);
 
         var product = await _productService.GetProductByIdAsync(productModel.Id);
@@ -83,7 +84,7 @@ public class OttoProductPanelViewComponent : NopViewComponent
         if (product == null || !accounts.Any())
             return Content(string.Empty);
 
-        var model = new Areas.Admin.Models.ProductPanelModel
+        var model = new ProductPanelModel
         {
             ProductId = product.Id,
             ProductName = product.Name,

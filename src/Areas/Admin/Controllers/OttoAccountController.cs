@@ -276,7 +276,7 @@ public class OttoAccountController : BaseAdminController
                     ImportOrders = account.ImportOrders,
                     LastOrdersSync = account.LastOrdersSyncUtc is null
                         ? null
-                        : (DateTime?)await _dateTimeHelper.ConvertToUserTimeAsync((DateTime)account.LastOrdersSyncUtc, DateTimeKind.Utc),
+                        : await _dateTimeHelper.ConvertToUserTimeAsync((DateTime)account.LastOrdersSyncUtc, DateTimeKind.Utc),
                     DisplayOrder = account.DisplayOrder
                 };
             }));
@@ -389,7 +389,7 @@ public class OttoAccountController : BaseAdminController
             model.PartnerName = account.PartnerName;
             model.LastOrdersSync = account.LastOrdersSyncUtc is null
                 ? null
-                : (DateTime?)await _dateTimeHelper.ConvertToUserTimeAsync((DateTime)account.LastOrdersSyncUtc, DateTimeKind.Utc);
+                : await _dateTimeHelper.ConvertToUserTimeAsync((DateTime)account.LastOrdersSyncUtc, DateTimeKind.Utc);
             await PrepareListsAsync(model);
 
             return View(OttoDefaults.AccountEditView, model);

@@ -9,7 +9,6 @@ using Nop.Web.Areas.Admin.Controllers;
 using Nop.Web.Framework.Models;
 using Nop.Web.Framework.Models.Extensions;
 using Nop.Web.Framework.Mvc.Filters;
-using StringComparer = System.StringComparer;
 
 namespace MelveVo.Plugin.Marketplace.Otto.Areas.Admin.Controllers
 {
