@@ -590,7 +590,7 @@ public class OttoDefaults
     public static TimeSpan ManualRunWait => TimeSpan.FromSeconds(60);
 
     /// <summary>
-    /// The prefix of the result message which signals that the product was skipped in a task run
+    /// The SKU prefix of the marker rows of products that were skipped in a task run
     /// </summary>
     public static string SkippedProductMarkerPrefix => OttoProductUtilities.ErrorMarker;
 

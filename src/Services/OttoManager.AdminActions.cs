@@ -103,7 +103,7 @@ public partial class OttoManager
 
         // Admin actions outlast a concurrent run instead of running doubled;
         // a busy gate is reported, the rows stay pending.
-        if (!await _taskRunLock.WaitAsync(OttoDefaults.ManualRunWait))
+        if (!await _productRunLock.WaitAsync(OttoDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -120,7 +120,7 @@ public partial class OttoManager
         }
         finally
         {
-            _taskRunLock.Release();
+            _productRunLock.Release();
         }
 
         return result;
@@ -133,8 +133,8 @@ public partial class OttoManager
     public virtual async Task<OttoRunResult> UploadProductNowAsync(int accountId, int productId)
     {
         var (_, errors) = await EnqueueProductsAsync(accountId, new List<int> { productId });
-        var forOwn = await _ottoProductService.GetOttoProductsByProductAsync(productId, accountId);
-        var result = await UploadProductsNowAsync(forOwn.Select(row => row.Id).ToList());
+        var productRows = await _ottoProductService.GetOttoProductsByProductAsync(productId, accountId);
+        var result = await UploadProductsNowAsync(productRows.Select(row => row.Id).ToList());
 
         foreach (var error in errors)
             result.Errors.Add(error);
@@ -209,7 +209,7 @@ public partial class OttoManager
         result.Skipped = rowIds.Count - rows.Count;
 
         // Removal outlasts a concurrent run instead of running doubled.
-        if (!await _taskRunLock.WaitAsync(OttoDefaults.ManualRunWait))
+        if (!await _productRunLock.WaitAsync(OttoDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -233,7 +233,7 @@ public partial class OttoManager
         }
         finally
         {
-            _taskRunLock.Release();
+            _productRunLock.Release();
         }
 
         return result;

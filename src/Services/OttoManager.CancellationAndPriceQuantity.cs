@@ -128,7 +128,7 @@ public partial class OttoManager
     public virtual async Task<OttoRunResult> SyncPriceQuantityAsync(int? accountId = null, bool waitForRun = false)
     {
         var result = new OttoRunResult();
-        if (!await _manualRunLock.WaitAsync(waitForRun ? OttoDefaults.ManualRunWait : TimeSpan.Zero))
+        if (!await _priceQuantityRunLock.WaitAsync(waitForRun ? OttoDefaults.ManualRunWait : TimeSpan.Zero))
         {
             result.IsBusy = true;
             return result;
@@ -161,7 +161,7 @@ public partial class OttoManager
         }
         finally
         {
-            _manualRunLock.Release();
+            _priceQuantityRunLock.Release();
         }
 
         return result;
@@ -184,7 +184,7 @@ public partial class OttoManager
             .Take(OttoDefaults.MaxRowsPerAdminRequest)
             .ToList();
         result.Skipped = rowIds.Count - rows.Count;
-        if (!await _manualRunLock.WaitAsync(OttoDefaults.ManualRunWait))
+        if (!await _priceQuantityRunLock.WaitAsync(OttoDefaults.ManualRunWait))
         {
             result.IsBusy = true;
             return result;
@@ -207,7 +207,7 @@ public partial class OttoManager
         }
         finally
         {
-            _manualRunLock.Release();
+            _priceQuantityRunLock.Release();
         }
 
         return result;

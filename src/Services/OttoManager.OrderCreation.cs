@@ -90,7 +90,7 @@ public partial class OttoManager
         var paidDateUtc = OttoHttpClient.ParseDate(partnerOrder.OrderDate) ?? DateTime.UtcNow;
         var sentCount = activeItems.Count(item => IsSent(item.FulfillmentStatus));
         var allSent = sentCount == activeItems.Count;
-        var shipmentStatus = allSent ? ShippingStatus.Shipped : sentCount > 0 ? ShippingStatus.PartiallyShipped : ShippingStatus.NotYetShipped;
+        var shippingStatus = allSent ? ShippingStatus.Shipped : sentCount > 0 ? ShippingStatus.PartiallyShipped : ShippingStatus.NotYetShipped;
 
         var order = new Order
         {
@@ -132,7 +132,7 @@ public partial class OttoManager
             PaidDateUtc = paidDateUtc,
             BillingAddressId = billingAddress.Id,
             ShippingAddressId = shippingAddress.Id,
-            ShippingStatus = shipmentStatus,
+            ShippingStatus = shippingStatus,
             ShippingMethod = OttoDefaults.ShippingMethodName,
             PickupInStore = false,
             ShippingRateComputationMethodSystemName = OttoDefaults.ShippingRateComputationMethodSystemName,
@@ -165,8 +165,8 @@ public partial class OttoManager
         if (positionItems.Select(item => item.ExpectedDeliveryDate).Select(OttoHttpClient.ParseDate).Where(date => date is not null).Min() is { } expectedDeliveryDate)
             notes.Add($"Expected delivery date: {expectedDeliveryDate:dd.MM.yyyy}");
 
-        foreach (var dealName in activeItems.Where(item => !string.IsNullOrWhiteSpace(item.DealName)).Select(item => $"{item.Product?.Sku}, deal name: {item.DealName}").Distinct())
-            notes.Add("Deal, SKU: " + dealName);
+        foreach (var deal in activeItems.Where(item => !string.IsNullOrWhiteSpace(item.DealName)).Select(item => $"{item.Product?.Sku}, deal name: {item.DealName}").Distinct())
+            notes.Add("Deal, SKU: " + deal);
 
         foreach (var sku in activeItems.Where(item => item.WeeePickup == true).Select(item => item.Product?.Sku).Distinct())
             notes.Add($"WEEE pickup request for the product with SKU {sku}. Contact the customer.");

@@ -136,11 +136,11 @@ public partial class OttoManager
         var lastName = address.LastName?.Trim() ?? string.Empty;
 
         //otto delivers street and house number as separate fields; nopCommerce uses a single Address1 field
-        var addressLines = $"{address.Street?.Trim()} {address.HouseNumber?.Trim()}".Trim();
+        var address1 = $"{address.Street?.Trim()} {address.HouseNumber?.Trim()}".Trim();
         var address2 = address.Addition?.Trim();
         if (!_addressSettings.StreetAddress2Enabled && !string.IsNullOrEmpty(address2))
         {
-            addressLines = $"{addressLines} {address2}".Trim();
+            address1 = $"{address1} {address2}".Trim();
             address2 = null;
         }
 
@@ -152,7 +152,7 @@ public partial class OttoManager
             Company = string.Equals(address.Salutation, "COMPANY", StringComparison.InvariantCultureIgnoreCase) ? $"{firstName} {lastName}".Trim() : null,
             CountryId = country.Id,
             City = address.City?.Trim(),
-            Address1 = addressLines,
+            Address1 = address1,
             Address2 = address2,
             ZipPostalCode = address.ZipCode?.Trim(),
             PhoneNumber = address.PhoneNumber?.Trim(),

@@ -34,16 +34,16 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
 
             foreach (var shipment in shipments)
             {
-                var firstAttemptMarked = !string.IsNullOrEmpty(
+                var alreadyMarked = !string.IsNullOrEmpty(
                     await _genericAttributeService.GetAttributeAsync<string>(shipment, OttoDefaults.ShipmentIdAttribute));
 
-                if (!firstAttemptMarked)
+                if (!alreadyMarked)
                 {
-                    firstAttemptMarked = !string.IsNullOrEmpty(
+                    alreadyMarked = !string.IsNullOrEmpty(
                         await _genericAttributeService.GetAttributeAsync<string>(shipment, OttoDefaults.ShipmentSentAttribute));
                 }
 
-                if (firstAttemptMarked)
+                if (alreadyMarked)
                     continue;
 
                 var positionItems = new List<OttoOrderItem>();

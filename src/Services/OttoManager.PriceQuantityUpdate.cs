@@ -28,17 +28,17 @@ public partial class OttoManager
                 priceWarning = "Otto: the currency 'EUR' is not available in this store. Prices cannot be uploaded.";
         }
 
-        var lastAddedId = 0;
+        var lastRowId = 0;
 
         while (processedProductIds.Count < maxUpdates)
         {
             //given rows are processed once, otherwise the rows are loaded page by page
-            var pageRows = rows ?? await _ottoProductService.GetPriceQuantityRowsAsync(account.Id, lastAddedId, OttoDefaults.PriceQuantityPageSize);
+            var pageRows = rows ?? await _ottoProductService.GetPriceQuantityRowsAsync(account.Id, lastRowId, OttoDefaults.PriceQuantityPageSize);
 
             if (!pageRows.Any())
                 break;
 
-            lastAddedId = pageRows.Max(row => row.Id);
+            lastRowId = pageRows.Max(row => row.Id);
 
             var products = (await _productService.GetProductsByIdsAsync(pageRows.Select(row => row.ProductId).Distinct().ToArray())).ToDictionary(product => product.Id);
 
@@ -96,8 +96,8 @@ public partial class OttoManager
                 break;
         }
 
-        var uploadedCount = 0;
-        var pricesTransmitted = new List<string>();
+        var pricesUploaded = 0;
+        var priceProcessIds = new List<string>();
         foreach (var batch in priceUpdates.Chunk(OttoDefaults.PricesBatchSize))
         {
             var response = await _ottoHttpClient.PostPricesAsync(account, batch.Select(item => new SkuPricing
@@ -124,8 +124,8 @@ public partial class OttoManager
             }
 
             await _ottoProductService.UpdateOttoProductsAsync(batch.Select(item => item.Product).ToList());
-            uploadedCount += batch.Length;
-            pricesTransmitted.Add(processId);
+            pricesUploaded += batch.Length;
+            priceProcessIds.Add(processId);
         }
 
         var quantitiesUploaded = 0;
@@ -153,7 +153,7 @@ public partial class OttoManager
                 StringComparer.InvariantCultureIgnoreCase);
             var availabilityErrors = !multiStatus ? new List<string>() : OttoManager.ReadAvailabilityErrors(response.Data?.Errors);
 
-            var acceptedProducts = new List<OttoProduct>();
+            var rowsToUpdate = new List<OttoProduct>();
             foreach (var item in batch)
             {
                 if (multiStatus && !acceptedSkus.Contains(item.Product.Sku))
@@ -163,7 +163,7 @@ public partial class OttoManager
                     {
                         failedProductIds.Add(item.Product.Id);
                         item.Product.LastError = Nop.Core.CommonHelper.EnsureMaximumLength(QuantityErrorPrefix + error, 4000);
-                        acceptedProducts.Add(item.Product);
+                        rowsToUpdate.Add(item.Product);
                     }
 
                     continue;
@@ -173,11 +173,11 @@ public partial class OttoManager
                 if (item.Product.LastError?.StartsWith(QuantityErrorPrefix, StringComparison.InvariantCulture) == true)
                     item.Product.LastError = null;
 
-                acceptedProducts.Add(item.Product);
+                rowsToUpdate.Add(item.Product);
                 quantitiesUploaded++;
             }
 
-            await _ottoProductService.UpdateOttoProductsAsync(acceptedProducts);
+            await _ottoProductService.UpdateOttoProductsAsync(rowsToUpdate);
 
             if (multiStatus)
             {
@@ -190,10 +190,10 @@ public partial class OttoManager
         result.Failed += failedProductIds.Count;
         result.Succeeded += processedProductIds.Count - failedProductIds.Count;
 
-        if (!string.IsNullOrEmpty(priceWarning) && (!_dispatchThrottle.TryGetValue(account.Id, out var lastLogged) || lastLogged < DateTime.UtcNow.AddDays(-1)))
+        if (!string.IsNullOrEmpty(priceWarning) && (!_lastWarningLogUtcByAccountId.TryGetValue(account.Id, out var lastLogged) || lastLogged < DateTime.UtcNow.AddDays(-1)))
         {
             //log a repeated warning (e.g. missing currency) at most once a day per account
-            _dispatchThrottle[account.Id] = DateTime.UtcNow;
+            _lastWarningLogUtcByAccountId[account.Id] = DateTime.UtcNow;
             await _logService.LogAsync(account, OttoLogType.PriceQuantity, OttoLogLevel.Warning, priceWarning);
         }
 
@@ -203,12 +203,12 @@ public partial class OttoManager
                 $"{errors.Count} rows could not be processed due to missing configuration.", string.Join(Environment.NewLine, errors.Take(500)));
         }
 
-        if (uploadedCount > 0 || quantitiesUploaded > 0)
+        if (pricesUploaded > 0 || quantitiesUploaded > 0)
         {
-            var processIdSuffix = pricesTransmitted.Any() ? " Process: " + string.Join(", ", pricesTransmitted) + "." : string.Empty;
+            var processIdSuffix = priceProcessIds.Any() ? " Process: " + string.Join(", ", priceProcessIds) + "." : string.Empty;
             await _logService.LogAsync(account, OttoLogType.PriceQuantity, OttoLogLevel.Success,
                 string.Format(CultureInfo.InvariantCulture, "Synchronized {0} prices and {2} quantities.{1}",
-                    uploadedCount, processIdSuffix, quantitiesUploaded));
+                    pricesUploaded, processIdSuffix, quantitiesUploaded));
         }
     }
 

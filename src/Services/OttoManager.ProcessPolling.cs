@@ -56,7 +56,7 @@ public partial class OttoManager
 
                 if (string.Equals(response.Data.State, OttoDefaults.FinishedProcessState, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    await GetTaskStatusAsync(account, response.Data, processId, isPrice);
+                    await ApplyFinishedProcessAsync(account, response.Data, processId, isPrice);
                     continue;
                 }
 

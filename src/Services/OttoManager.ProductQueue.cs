@@ -33,7 +33,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         }
 
         /// <summary>
-        /// Saves ottoProduct product. Returns (product, error) tuple. Existing
+        /// Saves the row of a product or combination. Returns the (row, error) tuple. Existing
         /// rows keep their key fields once they were submitted, so a re-read
         /// never renames an Otto listing; the stable key wins over the source.
         /// </summary>

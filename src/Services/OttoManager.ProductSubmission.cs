@@ -42,7 +42,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                 ? (await _productAttributeCombinationRepository.Table.Where(combination => combinationIds.Contains(combination.Id)).ToListAsync()).ToDictionary(combination => combination.Id)
                 : new Dictionary<int, ProductAttributeCombination>();
             var queue = new List<OttoPreparedVariation>();
-            var skippedChildren = new List<OttoProduct>();
+            var rowsToDeactivate = new List<OttoProduct>();
             var warnings = new List<string>();
 
             foreach (var group in rows.Where(row => !IsSkippedProductMarker(row)).GroupBy(row => row.ProductId))
@@ -65,7 +65,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                             if (IsOnOtto(row))
                             {
                                 row.LastError = CommonHelper.EnsureMaximumLength(reason, 4000);
-                                skippedChildren.Add(row);
+                                rowsToDeactivate.Add(row);
                             }
                             else
                                 await SkipProductAsync(account, row, reason);
@@ -132,8 +132,8 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             if (warnings.Any())
                 await _logService.LogAsync(account, OttoLogType.Submission, OttoLogLevel.Warning, $"Otto validation produced {warnings.Count} warning(s).", string.Join(Environment.NewLine, warnings.Take(500)));
 
-            if (skippedChildren.Any())
-                _ = await DeactivateRowsAsync(account, skippedChildren);
+            if (rowsToDeactivate.Any())
+                _ = await DeactivateRowsAsync(account, rowsToDeactivate);
 
             foreach (var batch in SplitByProduct(queue, OttoDefaults.ProductsBatchSize))
             {

@@ -39,12 +39,12 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
     {
         #region Fields
 
-        private static readonly SemaphoreSlim _taskRunLock = new(1, 1);
+        private static readonly SemaphoreSlim _productRunLock = new(1, 1);
 
-        private static readonly SemaphoreSlim _manualRunLock = new(1, 1);
+        private static readonly SemaphoreSlim _priceQuantityRunLock = new(1, 1);
 
         private static readonly ConcurrentDictionary<int, DateTime>
-            _dispatchThrottle = new();
+            _lastWarningLogUtcByAccountId = new();
 
         private static readonly SemaphoreSlim _orderRunLock = new(1, 1);
 
@@ -235,8 +235,8 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
 
         #endregion
 
-        internal static string GetProductKey(OttoProduct other) =>
-            $"{other.ProductId}{(other.CombinationId > 0 ? $":{other.CombinationId}" : string.Empty)}";
+        internal static string GetProductKey(OttoProduct row) =>
+            $"{row.ProductId}{(row.CombinationId > 0 ? $":{row.CombinationId}" : string.Empty)}";
 
         internal static void MarkProductRemoved(OttoProduct row, string processId)
         {

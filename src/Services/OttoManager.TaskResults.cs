@@ -22,7 +22,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services;
 
 public partial class OttoManager
 {
-    private async Task GetTaskStatusAsync(OttoAccount account, Api.ProductProcessProgress progress, string processId, bool isPrice)
+    private async Task ApplyFinishedProcessAsync(OttoAccount account, Api.ProductProcessProgress progress, string processId, bool isPrice)
     {
         var failedResults = new List<Api.ProductProcessTaskResult>();
         string failedDetails = null;

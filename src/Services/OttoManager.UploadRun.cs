@@ -279,7 +279,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             var result = new OttoRunResult();
 
             // Only one upload runs at a time.
-            if (!await _taskRunLock.WaitAsync(waitForRun ? OttoDefaults.ManualRunWait : TimeSpan.Zero))
+            if (!await _productRunLock.WaitAsync(waitForRun ? OttoDefaults.ManualRunWait : TimeSpan.Zero))
             {
                 result.IsBusy = true;
 
@@ -312,7 +312,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                         }
 
                         var limit = Math.Max(1, settings.ProductsPerRun);
-                        var rows = await _ottoProductService.GetDueForStatusRetryAsync(account.Id, DateTime.UtcNow, limit);
+                        var rows = await _ottoProductService.GetDueForUploadAsync(account.Id, DateTime.UtcNow, limit);
 
                         await ProcessAsync(account, rows, result);
 
@@ -339,7 +339,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             }
             finally
             {
-                _taskRunLock.Release();
+                _productRunLock.Release();
             }
 
             return result;

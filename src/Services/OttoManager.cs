@@ -233,7 +233,7 @@ public partial class OttoManager
                     ? (Key: line[..index].Trim(), Value: line[(index + 1)..].Trim())
                     : (Key: null, Value: null);
             })
-            .Where(line => !string.IsNullOrEmpty(line.Key) && !string.IsNullOrEmpty(line.Value))
+            .Where(pair => !string.IsNullOrEmpty(pair.Key) && !string.IsNullOrEmpty(pair.Value))
             .ToList();
     }
 

@@ -214,9 +214,9 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         {
             var openStatuses = new[]
             {
-                OttoOrderDefaults.Statuses.AcceptedByPlatform,
-                OttoOrderDefaults.Statuses.ImportedAsNop,
-                OttoOrderDefaults.Statuses.ImportedAwaitingPayment
+                OttoOrderDefaults.Statuses.NotProcessed,
+                OttoOrderDefaults.Statuses.PartlySent,
+                OttoOrderDefaults.Statuses.PartlyCancelled
             };
 
             var openShipmentStatusIds = new[]

@@ -28,7 +28,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                 var products = _productRepository.Table.Where(
                     product => product.Name.Contains(searchText));
                 query = query.Where(product => product.Sku.Contains(searchText) || product.Ean.Contains(searchText) || product.Moin.Contains(searchText)
-                    || products.Any(product2 => product2.Id == product.ProductId));
+                    || products.Any(shopProduct => shopProduct.Id == product.ProductId));
             }
             query = query.OrderBy(product => product.ProductId).ThenBy(product => product.CombinationId);
             return await query.ToPagedListAsync(pageIndex, pageSize);

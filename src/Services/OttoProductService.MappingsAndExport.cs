@@ -61,15 +61,15 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
             var listedStatusIds = GetListedStatusIds();
 
             var query =
-                from produt in _ottoProductRepository.Table
-                join product in _productRepository.Table on produt.ProductId equals product.Id
+                from ottoProduct in _ottoProductRepository.Table
+                join product in _productRepository.Table on ottoProduct.ProductId equals product.Id
                 where
-                    produt.AccountId == accountId &&
-                    listedStatusIds.Contains(produt.StatusId) &&
-                    produt.ProcessId == null &&
-                    (produt.SubmittedOnUtc == default || product.UpdatedOnUtc > produt.SubmittedOnUtc)
-                orderby produt.ProductId, produt.Id
-                select produt;
+                    ottoProduct.AccountId == accountId &&
+                    listedStatusIds.Contains(ottoProduct.StatusId) &&
+                    ottoProduct.ProcessId == null &&
+                    (ottoProduct.SubmittedOnUtc == default || product.UpdatedOnUtc > ottoProduct.SubmittedOnUtc)
+                orderby ottoProduct.ProductId, ottoProduct.Id
+                select ottoProduct;
 
             return await query.Take(maxCount).ToListAsync();
         }

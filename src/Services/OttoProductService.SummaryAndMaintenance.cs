@@ -23,11 +23,11 @@ public partial class OttoProductService
             .ToListAsync();
 
         return grouped
-            .Select(item => ((item.AccountId, (OttoProductStatus)item.StatusId, item.Count)))
+            .Select(item => (item.AccountId, (OttoProductStatus)item.StatusId, item.Count))
             .ToList();
     }
 
-    public async Task<bool> HasOttoProductForProductAsync(int accountId)
+    public async Task<bool> HasSellableOttoProductsAsync(int accountId)
     {
         var statusIds = GetSellableStatusIds();
 
@@ -55,7 +55,7 @@ public partial class OttoProductService
         return items.Count;
     }
 
-    public async Task InsertOttoCategoryMapAsync(int accountId, int categoryId, string? ottoCategory)
+    public async Task SaveOttoCategoryMapAsync(int accountId, int categoryId, string? ottoCategory)
     {
         _mapsByAccount.Remove(accountId);
 

@@ -36,9 +36,9 @@ public partial class OttoProductService
     }
 
     /// <summary>
-    /// Rows due for another status lookup.
+    /// Rows due for upload: pending rows, and failed rows whose retry time has come.
     /// </summary>
-    public virtual async Task<IList<OttoProduct>> GetDueForStatusRetryAsync(
+    public virtual async Task<IList<OttoProduct>> GetDueForUploadAsync(
         int accountId,
         DateTime utcNow,
         int maxCount)

@@ -236,7 +236,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         /// Gets the process ids of all rows which are still waiting for an OTTO answer (product and
         /// price stream)
         /// </summary>
-        public virtual async Task<(IList<string> productIds, IList<string> priceIds)> GetPendingProcessIdsAsync(int accountId)
+        public virtual async Task<(IList<string> productProcessIds, IList<string> priceProcessIds)> GetPendingProcessIdsAsync(int accountId)
             => await GetOttoProcessIdsAsync(accountId);
 
         #endregion
@@ -308,7 +308,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         /// Gets the rows which should be uploaded or updated on the OTTO side
         /// </summary>
         public virtual async Task<IList<OttoProduct>> GetRowsToUploadAsync(int accountId, DateTime utcNow, int maxCount)
-            => await GetDueForStatusRetryAsync(accountId, utcNow, maxCount);
+            => await GetDueForUploadAsync(accountId, utcNow, maxCount);
 
         /// <summary>
         /// Gets the listed rows whose shop product changed since their last submission
@@ -458,7 +458,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
         /// Creates or removes an account's category mapping
         /// </summary>
         public virtual async Task SaveCategoryMapAsync(int accountId, int categoryId, string ottoCategory)
-            => await InsertOttoCategoryMapAsync(accountId, categoryId, ottoCategory);
+            => await SaveOttoCategoryMapAsync(accountId, categoryId, ottoCategory);
 
         /// <summary>
         /// Gets the OTTO category a category - or, failing that, the nearest mapped ancestor -

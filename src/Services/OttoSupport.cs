@@ -84,16 +84,16 @@ public static class OttoOrderDefaults
         /// <summary>
         /// Accepted by OTTO, no position sent or cancelled yet
         /// </summary>
-        public const string AcceptedByPlatform = "NotProcessed";
+        public const string NotProcessed = "NotProcessed";
 
         /// <summary>
         /// Imported into the shop, some positions sent, others still open
         /// </summary>
-        public const string ImportedAsNop = "PartlySent";
+        public const string PartlySent = "PartlySent";
 
         /// <summary>
         /// Imported into the shop, some positions cancelled, the others still open
         /// </summary>
-        public const string ImportedAwaitingPayment = "PartlyCancelled";
+        public const string PartlyCancelled = "PartlyCancelled";
     }
 }

@@ -30,7 +30,7 @@ public partial class ManagerBehindLicence
         await PollProcessesAsync(account, TimeSpan.Zero);
         if (account.ListingMode == ListingMode.Automatic)
             await EnqueueAutomaticAsync(account);
-        await ProcessAsync(account, await _ottoProductService.GetDueForStatusRetryAsync(account.Id, DateTime.UtcNow, 200), result);
+        await ProcessAsync(account, await _ottoProductService.GetDueForUploadAsync(account.Id, DateTime.UtcNow, 200), result);
         await ProcessAsync(account, await _ottoProductService.GetProductsToExportAsync(account.Id, 200), result);
         await PollProcessesAsync(account, TimeSpan.FromSeconds(10));
         await SendDeliveryInformationAsync(account);
@@ -242,12 +242,12 @@ public class ProductFlowTests : IClassFixture<ShopFixture>
                 Assert.Equal(attempt < maxAttempts, row.NextAttemptOnUtc > DateTime.UtcNow);
 
                 //not due before its retry time; then made due
-                Assert.DoesNotContain(await productService.GetDueForStatusRetryAsync(account.Id, DateTime.UtcNow, 10), due => due.Id == row.Id);
+                Assert.DoesNotContain(await productService.GetDueForUploadAsync(account.Id, DateTime.UtcNow, 10), due => due.Id == row.Id);
                 row.NextAttemptOnUtc = DateTime.UtcNow.AddMinutes(-1);
                 await productService.UpdateOttoProductAsync(row);
             }
 
-            Assert.Empty(await productService.GetDueForStatusRetryAsync(account.Id, DateTime.UtcNow, 10));
+            Assert.Empty(await productService.GetDueForUploadAsync(account.Id, DateTime.UtcNow, 10));
             return null;
         });
     }

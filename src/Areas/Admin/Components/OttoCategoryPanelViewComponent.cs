@@ -73,9 +73,9 @@ public class OttoCategoryPanelViewComponent : NopViewComponent
             var maps = await _ottoProductService.GetCategoryMapsAsync(account.Id);
             var map = maps.TryGetValue(category.Id, out var categoryMap) ? categoryMap : null;
 
-            var (inheritedCategory, inheritedCategoryProductTypeId) = await _ottoProductService.GetInheritedCategoryAsync(account, category.Id);
-            var parentCategory = inheritedCategoryProductTypeId > 0
-                ? await _categoryService.GetCategoryByIdAsync(inheritedCategoryProductTypeId)
+            var (inheritedCategory, sourceCategoryId) = await _ottoProductService.GetInheritedCategoryAsync(account, category.Id);
+            var parentCategory = sourceCategoryId > 0
+                ? await _categoryService.GetCategoryByIdAsync(sourceCategoryId)
                 : null;
 
             model.Accounts.Add(new CategoryMapModel

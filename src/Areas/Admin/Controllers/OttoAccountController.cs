@@ -80,7 +80,7 @@ public class OttoAccountController : BaseAdminController
         var importOrdersFrom = account.ImportOrdersFromUtc is null
             ? null
             : (DateTime?)await _dateTimeHelper.ConvertToUserTimeAsync((DateTime)account.ImportOrdersFromUtc, DateTimeKind.Utc);
-        var lastSyncFrom = account.LastOrdersSyncUtc is null
+        var lastOrdersSync = account.LastOrdersSyncUtc is null
             ? null
             : (DateTime?)await _dateTimeHelper.ConvertToUserTimeAsync((DateTime)account.LastOrdersSyncUtc, DateTimeKind.Utc);
 
@@ -123,7 +123,7 @@ public class OttoAccountController : BaseAdminController
             DefaultQuantity = account.DefaultQuantity,
             ImportOrders = account.ImportOrders,
             ImportOrdersFrom = importOrdersFrom,
-            LastOrdersSync = lastSyncFrom,
+            LastOrdersSync = lastOrdersSync,
             UseOneCustomerForAllOrders = account.UseOneCustomerForAllOrders,
             VirtualCustomerEmail = account.VirtualCustomerEmail,
             UnknownProductBehaviourId = account.UnknownProductBehaviourId,

@@ -129,7 +129,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Areas.Admin.Controllers
                 return Json(new { success = false, message });
             }
 
-            await _ottoProductService.InsertOttoCategoryMapAsync(account.Id, category.Id, ottoCategory);
+            await _ottoProductService.SaveOttoCategoryMapAsync(account.Id, category.Id, ottoCategory);
 
             var updateMessage = await _localizationService.GetResourceAsync("MelveVo.Otto.CategoryMaps.Updated");
 

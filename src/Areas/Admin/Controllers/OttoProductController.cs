@@ -254,12 +254,12 @@ public class OttoProductController : BaseAdminController
         ViewBag.ResultText = string.Format(await _localizationService.GetResourceAsync("ZENDATRA.Otto.Product.Add.SuccessText"), queued, errors.Count);
         ViewBag.Errors = errors;
 
-        var model2 = new AddProductSearchModel { AccountId = model.AccountId };
-        model2.SetPopupGridPageSize();
+        var searchModel = new AddProductSearchModel { AccountId = model.AccountId };
+        searchModel.SetPopupGridPageSize();
 
-        await _baseAdminModelFactory.PrepareCategoriesAsync(model2.AvailableCategories);
+        await _baseAdminModelFactory.PrepareCategoriesAsync(searchModel.AvailableCategories);
 
-        return View("~/Plugins/Marketplace.Otto/Areas/Admin/Views/OttoProduct/AddProductPopup.cshtml", model2);
+        return View("~/Plugins/Marketplace.Otto/Areas/Admin/Views/OttoProduct/AddProductPopup.cshtml", searchModel);
     }
 
     [HttpPost, CheckPermission(StandardPermission.Configuration.MANAGE_PLUGINS)]
