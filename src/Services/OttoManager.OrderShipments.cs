@@ -171,7 +171,7 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services
                 foreach (var item in positionItems)
                 {
                     item.ShipmentId = shipment.Id;
-                    item.OttoShipmentId = Nop.Core.CommonHelper.EnsureMaximumLength(ottoShipmentId, 50);
+                    item.OttoShipmentId = CommonHelper.EnsureMaximumLength(ottoShipmentId, 50);
                     item.SentOnUtc = shipment.ShippedDateUtc ?? sentOn;
                     item.FulfillmentStatus = OttoDefaults.FulfillmentSent;
 

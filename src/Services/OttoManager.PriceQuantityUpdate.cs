@@ -88,7 +88,7 @@ public partial class OttoManager
                     processedProductIds.Add(product.Id);
 
                     await _logService.LogAsync(account, OttoLogType.PriceQuantity, OttoLogLevel.Error,
-                        $"Failed to synchronize product '{OttoManager.GetRowText(product)}': {exception.Message}", exception.ToString(), productId: product.ProductId, sku: product.Sku);
+                        $"Failed to synchronize product '{GetRowText(product)}': {exception.Message}", exception.ToString(), productId: product.ProductId, sku: product.Sku);
                 }
             }
 
@@ -151,14 +151,14 @@ public partial class OttoManager
             var acceptedSkus = new HashSet<string>(
                 response.Data?.Results?.Select(item => item.Sku?.Trim()).Where(sku => !string.IsNullOrEmpty(sku)) ?? [],
                 StringComparer.InvariantCultureIgnoreCase);
-            var availabilityErrors = !multiStatus ? new List<string>() : OttoManager.ReadAvailabilityErrors(response.Data?.Errors);
+            var availabilityErrors = !multiStatus ? new List<string>() : ReadAvailabilityErrors(response.Data?.Errors);
 
             var rowsToUpdate = new List<OttoProduct>();
             foreach (var item in batch)
             {
                 if (multiStatus && !acceptedSkus.Contains(item.Product.Sku))
                 {
-                    var error = availabilityErrors.FirstOrDefault(text => OttoManager.NamesSku(text, item.Product.Sku));
+                    var error = availabilityErrors.FirstOrDefault(text => NamesSku(text, item.Product.Sku));
                     if (error is not null)
                     {
                         failedProductIds.Add(item.Product.Id);

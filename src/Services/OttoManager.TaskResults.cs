@@ -22,9 +22,9 @@ namespace MelveVo.Plugin.Marketplace.Otto.Services;
 
 public partial class OttoManager
 {
-    private async Task ApplyFinishedProcessAsync(OttoAccount account, Api.ProductProcessProgress progress, string processId, bool isPrice)
+    private async Task ApplyFinishedProcessAsync(OttoAccount account, ProductProcessProgress progress, string processId, bool isPrice)
     {
-        var failedResults = new List<Api.ProductProcessTaskResult>();
+        var failedResults = new List<ProductProcessTaskResult>();
         string failedDetails = null;
 
         if (progress.Failed.GetValueOrDefault(1) > 0)
@@ -36,7 +36,7 @@ public partial class OttoManager
                 return;
             }
 
-            failedResults = failedResponse.Data?.Results ?? new List<Api.ProductProcessTaskResult>();
+            failedResults = failedResponse.Data?.Results ?? new List<ProductProcessTaskResult>();
             failedDetails = failedResponse.FormatDetails();
         }
 
@@ -123,6 +123,6 @@ public partial class OttoManager
     /// <param name="results">Failed results of the update task</param>
     /// <param name="row">OTTO product row</param>
     /// <returns>The result, or <c>null</c> when the row's variation did not fail</returns>
-    private static Api.ProductProcessTaskResult FindProcessResult(IList<Api.ProductProcessTaskResult> results, OttoProduct row)
+    private static ProductProcessTaskResult FindProcessResult(IList<ProductProcessTaskResult> results, OttoProduct row)
         => results.FirstOrDefault(result => string.Equals(result.Variation, row.Sku, StringComparison.OrdinalIgnoreCase));
 }
