@@ -32,7 +32,7 @@ public class SchemaMigration : Migration
     private const string IndexProductPriceProcess    = "IX_ZENDATRA_OttoMarketplace_Product_PriceProcessId";
 
     private const string IndexOrderSalesOrder        = "IX_ZENDATRA_OttoMarketplace_Order_SalesOrderId";
-    private const string IndexOrderOtto              = "IX_ZENDATRA_OttoMarketplace_Order_OrderId";
+    private const string IndexOrderOrder             = "IX_ZENDATRA_OttoMarketplace_Order_OrderId";
     private const string IndexOrderAccountShipment   = "IX_ZENDATRA_OttoMarketplace_Order_AccountId_ShipmentStatusId";
 
     private const string IndexOrderItemPosition      = "IX_ZENDATRA_OttoMarketplace_OrderItem_PositionItemId";
@@ -115,7 +115,7 @@ public class SchemaMigration : Migration
         AddNonClusteredIndex(ProductTableName, IndexProductPriceProcess, unique: false, "PriceProcessId");
 
         AddNonClusteredIndex(OrderTableName, IndexOrderSalesOrder, unique: true, "SalesOrderId");
-        AddNonClusteredIndex(OrderTableName, IndexOrderOtto, unique: false, "OrderId");
+        AddNonClusteredIndex(OrderTableName, IndexOrderOrder, unique: false, "OrderId");
         AddNonClusteredIndex(OrderTableName, IndexOrderAccountShipment, unique: false, "AccountId", "ShipmentStatusId");
 
         AddNonClusteredIndex(OrderItemTableName, IndexOrderItemPosition, unique: true, "PositionItemId");
